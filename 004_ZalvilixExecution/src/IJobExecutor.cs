@@ -1,0 +1,14 @@
+using System.Threading;
+using System.Threading.Tasks;
+using Zalvilix.Core;
+
+namespace Zalvilix.Execution;
+
+/// <summary>
+/// Runs a single input path of a plan; CommandType says which command it serves.
+/// </summary>
+public interface IJobExecutor
+{
+    Zalvilix.Core.CommandType CommandType { get; }
+    Task<JobItemResult> ExecuteAsync(JobPlan plan, string inputPath, CancellationToken cancellationToken);
+}

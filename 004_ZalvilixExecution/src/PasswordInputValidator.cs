@@ -1,0 +1,23 @@
+using Zalvilix.Core;
+
+namespace Zalvilix.Execution;
+
+public sealed class PasswordInputValidator
+{
+    public ValidationResult Validate(JobRequest request)
+    {
+        var requiresPassword = request.CommandType is CommandType.Lock or CommandType.Unlock or CommandType.Delete;
+        if (!requiresPassword)
+        {
+            return ValidationResult.Success();
+        }
+
+        // Only emptiness is checked, so a password made of spaces still counts as given.
+        if (!string.IsNullOrEmpty(request.Options.PasswordValue))
+        {
+            return ValidationResult.Success();
+        }
+
+        return ValidationResult.Failure("Password is required for this command.");
+    }
+}
