@@ -8,5 +8,9 @@ public enum JobItemOutcome : byte
     Pending = 0,
     Succeeded = 1,
     Skipped = 2,
-    Failed = 3
+    Failed = 3,
+    Cancelled = 4,
+    Success = Succeeded,
+    Failure = Failed,
+    Unprocessed = Pending
 }

@@ -44,3 +44,34 @@ public sealed record JobItemResult(
     JobItemOutcome Outcome,
     ZalvilixErrorCode ErrorCode,
     string? Message = null);
+
+/// <summary>
+/// Skipped counts items that were cancelled or never processed.
+/// </summary>
+public sealed record ExecutionSummary(
+    int TotalItems,
+    int SucceededItems,
+    int FailedItems,
+    int SkippedItems,
+    TimeSpan Duration);
+
+/// <summary>
+/// The paths to run again; Delay and Message are null when nothing needs retrying.
+/// </summary>
+public sealed record RetryPlan(
+    bool CanRetry,
+    int RecommendedAttempts,
+    TimeSpan? Delay,
+    IReadOnlyList<string> FailedPaths,
+    IReadOnlyList<string> UnprocessedPaths,
+    string? Message);
+
+/// <summary>
+/// ErrorCode is None unless the job failed or was cancelled.
+/// </summary>
+public sealed record JobResult(
+    JobOutcome Outcome,
+    ExecutionSummary Summary,
+    IReadOnlyList<JobItemResult> Items,
+    RetryPlan RetryPlan,
+    ZalvilixErrorCode ErrorCode);

@@ -11,5 +11,10 @@ public enum NameMode : byte
     SuffixTimestamp = 2,
     Preserve = RestoreOriginal,
     Hide = Suffix,
-    Custom = SuffixTimestamp
+    Custom = SuffixTimestamp,
+    Original = RestoreOriginal,
+    KeepWithSuffix = Suffix,
+    DateTime = SuffixTimestamp,
+    KeepWithTimestampSuffix = SuffixTimestamp,
+    WithAutoDateSuffix = SuffixTimestamp
 }

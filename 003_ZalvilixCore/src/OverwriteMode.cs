@@ -10,5 +10,7 @@ public enum OverwriteMode : byte
     Replace = 2,
     Fail = Ask,
     Overwrite = Replace,
-    Rename = Skip
+    Rename = Skip,
+    Allow = Replace,
+    Deny = Skip
 }

@@ -8,5 +8,9 @@ public enum PasswordInputSourceType : byte
     Direct = 0,
     Prompt = 1,
     EnvironmentVariable = 2,
-    File = 3
+    File = 3,
+    StandardInput = 4,
+    Absent = Prompt,
+    Environment = EnvironmentVariable,
+    Stdin = StandardInput
 }

@@ -24,5 +24,19 @@ public enum ZalvilixErrorCode : ushort
     MultipleKeyFilesFound = 16,
     UnsupportedOperation = 17,
     ArchiveFailed = 18,
-    ValidationFailed = 19
+    ValidationFailed = 19,
+    AppUnexpectedFailure = 20,
+    IntegrityVerificationFailed = 21,
+    UnsafeEntryPath = 22,
+    AccessDenied = 23,
+    Cancelled = OperationCancelled,
+    OutputAlreadyExists = OutputConflict,
+    InvalidValue = InvalidArgument,
+    InvalidOption = InvalidArgument,
+    UnsupportedCombination = UnsupportedOperation,
+    PasswordInvalidOrRequired = AuthenticationFailed,
+    MissingPasswordSource = PasswordRequired,
+    ArchiveInvalid = InvalidFormat,
+    OutputWriteFailed = FileSystemError,
+    KeyFileIntegrityFailure = IntegrityVerificationFailed
 }

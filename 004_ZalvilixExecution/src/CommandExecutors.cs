@@ -251,7 +251,7 @@ public sealed class CompressJobExecutor : JobExecutorBase, IJobExecutor
                 workspace,
                 outputPath,
                 _archiveNamingService.BuildRootEntryName(inputPath),
-                preserveRootDirectoryName: true);
+                PreserveDirectoryStructure: true);
 
             var result = await _zipCompressionService.BuildArchiveAsync(request, cancellationToken).ConfigureAwait(false);
             return new JobItemResult(inputPath, JobItemOutcome.Succeeded, ZalvilixErrorCode.None, result.ArchivePath);

@@ -33,7 +33,7 @@ public sealed class ProtectJobExecutor : JobExecutorBase, IJobExecutor
             // The zip is built inside the scoped workspace, so the temporary archive exists only
             // for the duration of this callback.
             var tempZipPath = Path.Combine(workspace, _archiveNamingService.BuildArchiveFileName(inputPath));
-            var archiveInput = new ArchiveInputSet([inputPath], workspace, tempZipPath, _archiveNamingService.BuildRootEntryName(inputPath), IncludeRootDirectory: true);
+            var archiveInput = new ArchiveInputSet([inputPath], workspace, tempZipPath, _archiveNamingService.BuildRootEntryName(inputPath), PreserveDirectoryStructure: true);
             await _zipCompressionService.BuildArchiveAsync(archiveInput, cancellationToken).ConfigureAwait(false);
             // The encrypt step receives a copy of the plan retagged as an Encrypt command in
             // ZipAndProtect mode. The caller's plan is left unchanged.
