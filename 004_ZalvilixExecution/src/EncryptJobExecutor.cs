@@ -114,7 +114,7 @@ public sealed class EncryptJobExecutor : JobExecutorBase, IJobExecutor
             Path.GetFileNameWithoutExtension(inputPath),
             Path.GetExtension(inputPath),
             keyId,
-            extensions: Array.Empty<byte>());
+            HeaderExtensions: Array.Empty<byte>());
 
         // The AAD is built from both headers, so changing any header field after encryption makes
         // authentication fail.

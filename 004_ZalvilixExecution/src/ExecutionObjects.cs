@@ -3,6 +3,11 @@ using Zalvilix.Core;
 
 namespace Zalvilix.Execution;
 
+/// <summary>
+/// CompletedItems counts the items finished before CurrentItem started.
+/// </summary>
+public sealed record ExecutionProgress(string CurrentItem, int CompletedItems, int TotalItems);
+
 public sealed class ProgressReporter
 {
     private readonly Action<ExecutionProgress>? _callback;
@@ -94,13 +99,13 @@ public sealed class JobResultFactory
     private readonly ExecutionSummaryBuilder _summaryBuilder = new();
     private readonly RetryPlanBuilder _retryPlanBuilder = new();
 
-    public JobResult Create(IReadOnlyList<JobItemResult> items, TimeSpan duration, bool wasCancelled = false)
+    public JobResult Create(IReadOnlyList<JobItemResult> items, TimeSpan duration, bool cancelled = false)
     {
         var summary = _summaryBuilder.Build(items, duration);
         var retry = _retryPlanBuilder.Build(items);
         // Cancellation overrides every count. With 3 items and 2 succeeded, the outcome is
         // SucceededWithErrors. An empty list counts as Succeeded, because 0 equals 0.
-        var outcome = wasCancelled
+        var outcome = cancelled
             ? JobOutcome.Cancelled
             : summary.SucceededItems == items.Count
                 ? JobOutcome.Succeeded
