@@ -38,8 +38,8 @@ public sealed class ExecutionSummaryBuilder
     {
         var succeeded = items.Count(item => item.Outcome == JobItemOutcome.Succeeded);
         var failed = items.Count(item => item.Outcome == JobItemOutcome.Failed);
-        // Cancelled and Unprocessed items are both counted as skipped.
-        var skipped = items.Count(item => item.Outcome is JobItemOutcome.Cancelled or JobItemOutcome.Unprocessed);
+        // Skipped, Cancelled and Unprocessed items are all counted as skipped.
+        var skipped = items.Count(item => item.Outcome is JobItemOutcome.Skipped or JobItemOutcome.Cancelled or JobItemOutcome.Unprocessed);
         return new ExecutionSummary(items.Count, succeeded, failed, skipped, duration);
     }
 }
