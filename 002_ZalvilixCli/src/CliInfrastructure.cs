@@ -68,7 +68,7 @@ public sealed class CliPasswordInputResolver
         return request.PasswordInputSourceType switch
         {
             PasswordInputSourceType.Environment => ResolveFromEnvironment(request.PasswordSourceValue),
-            PasswordInputSourceType.Stdin => await Console.In.ReadToEndAsync().ConfigureAwait(false),
+            PasswordInputSourceType.Stdin => (await Console.In.ReadToEndAsync().ConfigureAwait(false)).TrimEnd('\r', '\n'),
             _ => ReadFromPrompt(),
         };
     }
