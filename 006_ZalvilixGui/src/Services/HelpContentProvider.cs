@@ -45,3 +45,8 @@ public sealed class HelpContentProvider
                 """, "CLI ヘルプページを開く", "https://product-help.example/clihelp/"),
         };
 }
+
+/// <summary>
+/// LinkLabel and LinkUrl are null for a section without a link.
+/// </summary>
+public sealed record HelpSectionContent(string Body, string? LinkLabel = null, string? LinkUrl = null);

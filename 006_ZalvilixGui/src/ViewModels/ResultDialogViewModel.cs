@@ -42,7 +42,7 @@ public sealed class ResultDialogViewModel : ObservableObject
             JobOutcome.Success => $"対象件数 {result.Summary.TotalItems} 件 / 成功 {result.Summary.SucceededItems} 件",
             JobOutcome.PartialSuccess => $"成功 {result.Summary.SucceededItems} 件 / 失敗 {result.Summary.FailedItems} 件 / スキップ {result.Summary.SkippedItems} 件",
             JobOutcome.Cancelled => $"完了 {result.Summary.SucceededItems} 件 / 未処理 {(result.RetryPlan.UnprocessedPaths?.Count ?? 0)} 件",
-            _ => "主な原因: " + (result.Items.FirstOrDefault(item => item.ErrorCode != OperationErrorCode.None)?.Message ?? "ログに詳細を記録しました。")
+            _ => "主な原因: " + (result.Items.FirstOrDefault(item => item.ErrorCode != ZalvilixErrorCode.None)?.Message ?? "ログに詳細を記録しました。")
         };
         // A blank output path shows a fixed notice instead of an empty "出力先:" label.
         OutputSummary = string.IsNullOrWhiteSpace(outputPath) ? "出力先が特定できませんでした。" : "出力先: " + outputPath;
