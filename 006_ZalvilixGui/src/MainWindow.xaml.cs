@@ -124,6 +124,18 @@ public partial class MainWindow : Window
         }
     }
 
+    /// <summary>
+    /// A PasswordBox cannot be bound, so its text is copied into the tab view model's property
+    /// named by its Tag.
+    /// </summary>
+    private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
+    {
+        if (sender is PasswordBox { DataContext: { } tab, Tag: string property } box)
+        {
+            tab.GetType().GetProperty(property)?.SetValue(tab, box.Password);
+        }
+    }
+
     private void TargetTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
     {
         // The tree's Tag holds the tab view model it belongs to; a tree without a Tag is ignored.
