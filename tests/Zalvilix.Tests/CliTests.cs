@@ -106,11 +106,16 @@ public sealed class CliTests : IDisposable
         File.WriteAllBytes(Path("header.enc"), header);
         File.Copy(Path("enc", "a.txt.enckey"), Path("header.enckey"));
 
+        var key = File.ReadAllBytes(Path("enc", "a.txt.enckey"));
+        key[^40] ^= 1;
+        File.WriteAllBytes(Path("changed-material.enckey"), key);
+
         Environment.SetEnvironmentVariable("ZALVILIX_TEST_WRONG", "wrong");
         Assert.Equal(4, await RunAsync("decrypt", "--input", Path("enc", "a.txt.enc"), "--output", Path("out"), "--password-env", "ZALVILIX_TEST_WRONG", "--quiet"));
         Assert.Equal(4, await DecryptAsync(Path("enc", "a.txt.enc"), Path("out"), "--key-file", Path("enc", "b.txt.enckey")));
         Assert.Equal(4, await DecryptAsync(Path("changed.enc"), Path("out")));
         Assert.Equal(4, await DecryptAsync(Path("header.enc"), Path("out")));
+        Assert.Equal(4, await DecryptAsync(Path("enc", "a.txt.enc"), Path("out"), "--key-file", Path("changed-material.enckey")));
 
         Assert.False(Directory.Exists(Path("out")) && Directory.EnumerateFileSystemEntries(Path("out")).Any());
     }
