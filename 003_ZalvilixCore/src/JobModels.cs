@@ -46,7 +46,7 @@ public sealed record JobItemResult(
     string? Message = null);
 
 /// <summary>
-/// Skipped counts items that were cancelled or never processed.
+/// Skipped counts items that were skipped, cancelled or never processed.
 /// </summary>
 public sealed record ExecutionSummary(
     int TotalItems,
