@@ -26,13 +26,13 @@ public sealed class RelayCommand : ICommand
 }
 
 /// <summary>
-/// Disabled while its own task runs, so a second click cannot start it twice.
+/// Like RelayCommand for an async action; the view models' CanExecute keeps a running job from
+/// starting twice.
 /// </summary>
 public sealed class AsyncRelayCommand : ICommand
 {
     private readonly Func<Task> _execute;
     private readonly Func<bool>? _canExecute;
-    private bool _isRunning;
 
     public AsyncRelayCommand(Func<Task> execute, Func<bool>? canExecute = null)
     {
@@ -42,22 +42,9 @@ public sealed class AsyncRelayCommand : ICommand
 
     public event EventHandler? CanExecuteChanged;
 
-    public bool CanExecute(object? parameter) => !_isRunning && (_canExecute?.Invoke() ?? true);
+    public bool CanExecute(object? parameter) => _canExecute?.Invoke() ?? true;
 
-    public async void Execute(object? parameter)
-    {
-        _isRunning = true;
-        NotifyCanExecuteChanged();
-        try
-        {
-            await _execute();
-        }
-        finally
-        {
-            _isRunning = false;
-            NotifyCanExecuteChanged();
-        }
-    }
+    public async void Execute(object? parameter) => await _execute();
 
     public void NotifyCanExecuteChanged() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
 }
