@@ -22,10 +22,14 @@ public sealed class TargetResolver
 }
 
 /// <summary>
-/// Keeps the first of each path, in order.
+/// Keeps the first of each path, in order, and drops a path that lies inside another input, so a
+/// folder and a file in it run once, as the folder.
 /// </summary>
 public sealed class DuplicateTargetResolver
 {
-    public IReadOnlyList<string> RemoveDuplicates(IEnumerable<string> paths) =>
-        paths.Distinct(StringComparer.Ordinal).ToArray();
+    public IReadOnlyList<string> RemoveDuplicates(IEnumerable<string> paths)
+    {
+        var distinct = paths.Distinct(StringComparer.Ordinal).ToArray();
+        return distinct.Where(path => !distinct.Any(other => path.StartsWith(other + Path.DirectorySeparatorChar, StringComparison.Ordinal))).ToArray();
+    }
 }
