@@ -65,11 +65,11 @@ public sealed class JobExecutionEngine
         for (var i = 0; i < plan.InputPaths.Count; i++)
         {
             var inputPath = plan.InputPaths[i];
-            // Once cancellation is seen, every remaining input is still recorded as Cancelled, so
-            // the result keeps one item per input path.
+            // Once cancellation is seen, every remaining input is still recorded as Unprocessed, so
+            // the result keeps one item per input path and offers them for retry.
             if (cancellationToken.IsCancellationRequested)
             {
-                items.Add(new JobItemResult(inputPath, JobItemOutcome.Cancelled, ZalvilixErrorCode.Cancelled, "Cancelled before execution."));
+                items.Add(new JobItemResult(inputPath, JobItemOutcome.Unprocessed, ZalvilixErrorCode.Cancelled, "Cancelled before execution."));
                 continue;
             }
 
@@ -84,11 +84,11 @@ public sealed class JobExecutionEngine
             catch (OverwriteCancelledException)
             {
                 // A Cancel answer to an overwrite prompt ends the whole job. Every later input is
-                // marked Cancelled and the result is flagged as cancelled.
+                // marked Unprocessed and the result is flagged as cancelled.
                 items.Add(new JobItemResult(inputPath, JobItemOutcome.Cancelled, ZalvilixErrorCode.Cancelled, "Cancelled by overwrite confirmation."));
                 foreach (var remainingPath in plan.InputPaths.Skip(i + 1))
                 {
-                    items.Add(new JobItemResult(remainingPath, JobItemOutcome.Cancelled, ZalvilixErrorCode.Cancelled, "Cancelled before execution."));
+                    items.Add(new JobItemResult(remainingPath, JobItemOutcome.Unprocessed, ZalvilixErrorCode.Cancelled, "Cancelled before execution."));
                 }
 
                 return _jobResultFactory.Create(items, DateTimeOffset.UtcNow - started, cancelled: true);
