@@ -8,7 +8,7 @@ namespace Zalvilix.Execution;
 
 /// <summary>
 /// Encrypts a single file into the .enc format. In PasswordKeyFile mode it also writes a matching
-/// .enckey file beside it.
+/// .enckey file to the options' key file path, or beside it when none is given.
 /// </summary>
 public sealed class EncryptJobExecutor : JobExecutorBase, IJobExecutor
 {
@@ -137,7 +137,7 @@ public sealed class EncryptJobExecutor : JobExecutorBase, IJobExecutor
 
             if (plan.Options.SecurityMode == SecurityMode.PasswordKeyFile && keyId is not null)
             {
-                var keyFilePath = Path.ChangeExtension(outputPath, ".enckey");
+                var keyFilePath = plan.Options.KeyFilePath?.Value ?? Path.ChangeExtension(outputPath, ".enckey");
                 var keyConflict = await HandleOverwriteAsync(inputPath, keyFilePath, plan, cancellationToken).ConfigureAwait(false);
                 if (keyConflict is not null)
                 {
