@@ -23,3 +23,77 @@ public sealed class ExecutionTests
         Assert.Equal((JobOutcome.Cancelled, ZalvilixErrorCode.OperationCancelled), (cancelled.Outcome, cancelled.ErrorCode));
     }
 }
+
+/// <summary>
+/// Runs jobs through the engine as ZalvilixApplicationService.CreateDefault joins it, with requests
+/// shaped as the desktop tabs build them.
+/// </summary>
+public sealed class EngineTests : IDisposable
+{
+    private readonly string _root = Directory.CreateTempSubdirectory("zalvilix-engine-").FullName;
+    private readonly ZalvilixApplicationService _service = ZalvilixApplicationService.CreateDefault(new Zalvilix.Logging.CompositeLogger());
+
+    public EngineTests()
+    {
+        Directory.CreateDirectory(Path("docs", "sub"));
+        File.WriteAllText(Path("docs", "one.txt"), "one");
+        File.WriteAllText(Path("docs", "sub", "two.txt"), "two");
+        File.WriteAllText(Path("three.txt"), "three");
+    }
+
+    public void Dispose() => Directory.Delete(_root, recursive: true);
+
+    private string Path(params string[] parts) => System.IO.Path.Combine([_root, .. parts]);
+
+    private JobRequest Request(CommandType command, IReadOnlyList<string> paths, string output, SecurityMode security = SecurityMode.Standard, string? keyFile = null) => new(
+        command,
+        new JobTarget(paths, new OutputTarget(output, true), OriginalItemType.File),
+        new JobOptions(security, (ProcessingMode)command, NameMode.RestoreOriginal, OverwriteMode.Ask, PasswordInputSource.Prompt("gui"), "correct horse", keyFile is null ? null : new FilePath(keyFile), keyFile is not null),
+        DateTimeOffset.UtcNow);
+
+    private sealed class CancelOnPrompt : IOverwriteConfirmationService
+    {
+        public Task<OverwritePromptDecision> ConfirmAsync(OverwritePromptRequest request, CancellationToken cancellationToken) => Task.FromResult(OverwritePromptDecision.Cancel);
+    }
+
+    [Fact]
+    public async Task AFolderAndFilesInsideItRunOnceAsTheFolder()
+    {
+        var result = await _service.ExecuteCompressAsync(Request(CommandType.Compress, [Path("docs"), Path("docs", "sub"), Path("docs", "sub", "two.txt"), Path("docs", "one.txt")], Path("zips")));
+
+        Assert.Equal([Path("docs")], result.Items.Select(item => item.ItemName));
+        Assert.Equal([Path("zips", "docs.zip")], Directory.GetFiles(Path("zips")));
+    }
+
+    [Fact]
+    public async Task InputsThatNeverStartedAfterACancelAreUnprocessed()
+    {
+        string[] inputs = [Path("docs", "one.txt"), Path("docs", "sub"), Path("three.txt")];
+        using var cancellation = new CancellationTokenSource();
+        var progress = new ProgressReporter(report => { if (report.CompletedItems == 1) cancellation.Cancel(); });
+
+        var cancelled = await _service.ExecuteCompressAsync(Request(CommandType.Compress, inputs, Path("a")), progress, cancellation.Token);
+        Directory.CreateDirectory(Path("b"));
+        File.WriteAllText(Path("b", "sub.zip"), "taken");
+        var declined = await _service.ExecuteCompressAsync(Request(CommandType.Compress, inputs, Path("b")), overwriteConfirmationService: new CancelOnPrompt());
+
+        Assert.Equal((JobOutcome.Cancelled, JobItemOutcome.Succeeded), (cancelled.Outcome, cancelled.Items[0].Outcome));
+        Assert.Equal([inputs[2]], cancelled.RetryPlan.UnprocessedPaths);
+        Assert.Equal(JobItemOutcome.Cancelled, declined.Items[1].Outcome);
+        Assert.Equal([inputs[2]], declined.RetryPlan.UnprocessedPaths);
+    }
+
+    [Fact]
+    public async Task AKeyFileIsWrittenWhereKeyFilePathSaysAndDecryptTakesItFromThere()
+    {
+        var keyFile = Path("keys", "k.enckey");
+
+        var encrypted = await _service.ExecuteEncryptAsync(Request(CommandType.Encrypt, [Path("docs", "one.txt")], Path("enc"), SecurityMode.KeyFileRequired, keyFile));
+        var decrypted = await _service.ExecuteDecryptAsync(Request(CommandType.Decrypt, [Path("enc", "one.txt.enc")], Path("plain"), SecurityMode.KeyFileRequired, keyFile));
+
+        Assert.Equal((JobOutcome.Succeeded, JobOutcome.Succeeded), (encrypted.Outcome, decrypted.Outcome));
+        Assert.Equal([Path("enc", "one.txt.enc")], Directory.GetFiles(Path("enc")));
+        Assert.True(File.Exists(keyFile));
+        Assert.Equal("one", File.ReadAllText(Path("plain", "one.txt")));
+    }
+}
