@@ -417,16 +417,20 @@ public abstract class BaseTabViewModel : ObservableObject
             return;
         }
 
-        if (SelectedNode.Parent is null)
+        // The node and its parent are taken first: removing the node makes the tree select
+        // another one, which changes SelectedNode.
+        var node = SelectedNode;
+        var parent = node.Parent;
+        if (parent is null)
         {
-            Targets.Remove(SelectedNode);
+            Targets.Remove(node);
         }
         else
         {
-            SelectedNode.Parent.Children.Remove(SelectedNode);
+            parent.Children.Remove(node);
             // After a child is removed, the parent's tri-state check must be recomputed from the
             // remaining children.
-            SelectedNode.Parent.RefreshCheckStateFromChildren();
+            parent.RefreshCheckStateFromChildren();
         }
 
         SelectedNode = null;
