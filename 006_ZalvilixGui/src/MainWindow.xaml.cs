@@ -136,6 +136,18 @@ public partial class MainWindow : Window
         }
     }
 
+    /// <summary>
+    /// A check box ticked in the tree has already set its node through the binding; the tab then
+    /// refreshes its commands and readiness text.
+    /// </summary>
+    private void TargetTree_CheckClick(object sender, RoutedEventArgs e)
+    {
+        if (sender is TreeView { Tag: BaseTabViewModel tab } && e.OriginalSource is CheckBox)
+        {
+            tab.NotifyCommandStates();
+        }
+    }
+
     private void TargetTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
     {
         // The tree's Tag holds the tab view model it belongs to; a tree without a Tag is ignored.

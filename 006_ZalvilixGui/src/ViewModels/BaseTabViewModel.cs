@@ -499,7 +499,7 @@ public abstract class BaseTabViewModel : ObservableObject
 
     private bool CanEdit() => !IsLocked;
 
-    protected void NotifyCommandStates()
+    public void NotifyCommandStates()
     {
         RaisePropertyChanged(nameof(IsLocked));
         RaisePropertyChanged(nameof(CheckedPaths));
