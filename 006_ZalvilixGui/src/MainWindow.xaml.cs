@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -133,6 +134,24 @@ public partial class MainWindow : Window
         if (sender is PasswordBox { DataContext: { } tab, Tag: string property } box)
         {
             tab.GetType().GetProperty(property)?.SetValue(tab, box.Password);
+        }
+    }
+
+    /// <summary>
+    /// The other way: when the tab view model's property changes, for example after a generated
+    /// password or a clear, the box shows the new value.
+    /// </summary>
+    private void PasswordBox_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+    {
+        if (sender is PasswordBox { Tag: string property } box && e.NewValue is INotifyPropertyChanged tab)
+        {
+            tab.PropertyChanged += (_, args) =>
+            {
+                if (args.PropertyName == property && tab.GetType().GetProperty(property)?.GetValue(tab) is string value && value != box.Password)
+                {
+                    box.Password = value;
+                }
+            };
         }
     }
 
