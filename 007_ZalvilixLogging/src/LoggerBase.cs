@@ -64,13 +64,13 @@ public abstract class LoggerBase : ILogger
         }
 
         // Only the exception type and message are written; stack traces are omitted, and the
-        // exception message is not masked.
+        // exception message is masked like the entry's message.
         if (entry.Exception is not null)
         {
             builder.Append(" | ")
                 .Append(entry.Exception.GetType().Name)
                 .Append(": ")
-                .Append(entry.Exception.Message);
+                .Append(new SensitiveDataMasker().MaskMessage(entry.Exception.Message));
         }
 
         return builder.ToString();

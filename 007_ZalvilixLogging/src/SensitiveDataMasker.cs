@@ -1,3 +1,5 @@
+using System.Text.RegularExpressions;
+
 namespace Zalvilix.Logging;
 
 /// <summary>
@@ -70,8 +72,9 @@ public sealed class SensitiveDataMasker
 
         foreach (var marker in SensitivePropertyMarkers)
         {
-            // Replaces only the marker word itself, e.g. "Password=x" becomes "p***=x"; text after
-            // the marker is left as is.
+            // Hides a value given after the marker with "=" or ":", then the marker word itself, e.g.
+            // "Password=x; id=y" becomes "p***=***; id=y".
+            masked = Regex.Replace(masked, $@"({marker}\w*\s*[=:]\s*)[^\s,;]+", "$1***", RegexOptions.IgnoreCase);
             masked = masked.Replace(marker, $"{marker[0]}***", StringComparison.OrdinalIgnoreCase);
         }
 
