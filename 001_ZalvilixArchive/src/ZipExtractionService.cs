@@ -15,7 +15,7 @@ public sealed class ZipExtractionService
             throw new FileNotFoundException("Archive file not found.", archivePath);
         }
 
-        var destinationParent = Path.GetDirectoryName(destinationDirectory) ?? destinationDirectory;
+        var destinationParent = Path.GetDirectoryName(Path.GetFullPath(destinationDirectory)) ?? destinationDirectory;
         Directory.CreateDirectory(destinationParent);
 
         // The work folder sits beside the destination so the final Directory.Move stays on the

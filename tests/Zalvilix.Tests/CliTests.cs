@@ -70,6 +70,26 @@ public sealed class CliTests : IDisposable
     }
 
     [Fact]
+    public async Task OutputsNamedWithoutAFolderAreWrittenInTheCurrentFolder()
+    {
+        var previous = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = _root;
+        try
+        {
+            Assert.Equal(0, await EncryptAsync("a.txt", "a.enc"));
+            Assert.Equal(0, await RunAsync("compress", "--input", "docs", "--output", "docs.zip", "--quiet"));
+            Assert.Equal(0, await RunAsync("extract", "--input", "docs.zip", "--output", "back.d", "--quiet"));
+        }
+        finally
+        {
+            Environment.CurrentDirectory = previous;
+        }
+
+        Assert.True(File.Exists(Path("a.enc")));
+        Assert.Equal("two", File.ReadAllText(Path("back.d", "docs", "sub", "two.txt")));
+    }
+
+    [Fact]
     public async Task ProtectedFolderDecryptsBack()
     {
         Assert.Equal(0, await RunAsync("protect", "--input", Path("docs"), "--output", Path("safe"), "--mode", "password-key", "--generate-key-file", "--name-mode", "suffix", "--password-env", PasswordVariable, "--quiet"));
