@@ -131,19 +131,15 @@ public sealed class EncryptJobExecutor : JobExecutorBase, IJobExecutor
             {
                 new EncFileWriter().Write(stream, fileModel);
             }
-            // The .enc file is moved into place before the key file is written, so for a moment
-            // the output exists without its key file.
-            File.Move(tempEncPath, outputPath, overwrite: true);
-
             if (plan.Options.SecurityMode == SecurityMode.PasswordKeyFile && keyId is not null)
             {
                 var keyFilePath = plan.Options.KeyFilePath?.Value ?? Path.ChangeExtension(outputPath, ".enckey");
                 var keyConflict = await HandleOverwriteAsync(inputPath, keyFilePath, plan, cancellationToken).ConfigureAwait(false);
                 if (keyConflict is not null)
                 {
-                    // If the key file may not be overwritten, the .enc just written is deleted, so
-                    // no encrypted file is left whose key material was never saved.
-                    DeleteFileIfExists(outputPath);
+                    // If the key file may not be overwritten, the .enc is never moved into place,
+                    // so no encrypted file is left whose key material was never saved.
+                    DeleteFileIfExists(tempEncPath);
                     return keyConflict;
                 }
 
@@ -177,6 +173,10 @@ public sealed class EncryptJobExecutor : JobExecutorBase, IJobExecutor
                     File.Move(tempKeyPath, keyFilePath, overwrite: true);
                 }
             }
+
+            // The .enc file is moved into place only after its key file is written, so an output
+            // never exists without its key file.
+            File.Move(tempEncPath, outputPath, overwrite: true);
         }
         catch
         {

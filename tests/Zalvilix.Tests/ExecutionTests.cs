@@ -51,9 +51,11 @@ public sealed class EngineTests : IDisposable
         new JobOptions(security, (ProcessingMode)command, NameMode.RestoreOriginal, OverwriteMode.Ask, PasswordInputSource.Prompt("gui"), "correct horse", keyFile is null ? null : new FilePath(keyFile), keyFile is not null),
         DateTimeOffset.UtcNow);
 
-    private sealed class CancelOnPrompt : IOverwriteConfirmationService
+    private sealed class Answers(params OverwritePromptDecision[] decisions) : IOverwriteConfirmationService
     {
-        public Task<OverwritePromptDecision> ConfirmAsync(OverwritePromptRequest request, CancellationToken cancellationToken) => Task.FromResult(OverwritePromptDecision.Cancel);
+        private int _next;
+
+        public Task<OverwritePromptDecision> ConfirmAsync(OverwritePromptRequest request, CancellationToken cancellationToken) => Task.FromResult(decisions[_next++]);
     }
 
     [Fact]
@@ -75,7 +77,7 @@ public sealed class EngineTests : IDisposable
         var cancelled = await _service.ExecuteCompressAsync(Request(CommandType.Compress, inputs, Path("a")), progress, cancellation.Token);
         Directory.CreateDirectory(Path("b"));
         File.WriteAllText(Path("b", "sub.zip"), "taken");
-        var declined = await _service.ExecuteCompressAsync(Request(CommandType.Compress, inputs, Path("b")), overwriteConfirmationService: new CancelOnPrompt());
+        var declined = await _service.ExecuteCompressAsync(Request(CommandType.Compress, inputs, Path("b")), overwriteConfirmationService: new Answers(OverwritePromptDecision.Cancel));
 
         Assert.Equal((JobOutcome.Cancelled, JobItemOutcome.Succeeded), (cancelled.Outcome, cancelled.Items[0].Outcome));
         Assert.Equal([inputs[2]], cancelled.RetryPlan.UnprocessedPaths);
@@ -95,5 +97,16 @@ public sealed class EngineTests : IDisposable
         Assert.Equal([Path("enc", "one.txt.enc")], Directory.GetFiles(Path("enc")));
         Assert.True(File.Exists(keyFile));
         Assert.Equal("one", File.ReadAllText(Path("plain", "one.txt")));
+
+        // Replacing the .enc but keeping the key file leaves the earlier .enc as it was, and a key
+        // file that cannot be written leaves no .enc behind.
+        var earlier = File.ReadAllBytes(Path("enc", "one.txt.enc"));
+        var kept = await _service.ExecuteEncryptAsync(Request(CommandType.Encrypt, [Path("docs", "one.txt")], Path("enc"), SecurityMode.KeyFileRequired, keyFile), overwriteConfirmationService: new Answers(OverwritePromptDecision.Replace, OverwritePromptDecision.Skip));
+        var unwritable = await _service.ExecuteEncryptAsync(Request(CommandType.Encrypt, [Path("docs", "one.txt")], Path("lost"), SecurityMode.KeyFileRequired, Path("three.txt", "k.enckey")));
+
+        Assert.Equal(JobItemOutcome.Skipped, kept.Items[0].Outcome);
+        Assert.Equal(earlier, File.ReadAllBytes(Path("enc", "one.txt.enc")));
+        Assert.Equal(JobOutcome.Failed, unwritable.Outcome);
+        Assert.Empty(Directory.GetFiles(Path("lost")));
     }
 }
