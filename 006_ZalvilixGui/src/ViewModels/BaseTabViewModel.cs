@@ -249,8 +249,8 @@ public abstract class BaseTabViewModel : ObservableObject
     /// <summary>
     /// Builds the whole subtree eagerly and recursively, folders first and then files, each in
     /// enumeration order. Every node takes the next _addedCounter value, so RestoreOrder goes back
-    /// to the order the roots were added. An unreadable directory or a file that vanishes will
-    /// throw out of this call.
+    /// to the order the roots were added. An unreadable directory will throw out of this call; a
+    /// path that no longer exists becomes a file node with no size.
     /// </summary>
     private TargetNodeViewModel CreateNode(string path, TargetNodeViewModel? parent)
     {
@@ -258,7 +258,7 @@ public abstract class BaseTabViewModel : ObservableObject
         var node = new TargetNodeViewModel(
             path,
             isDirectory ? "フォルダ" : "ファイル",
-            isDirectory ? null : new FileInfo(path).Length,
+            isDirectory || !File.Exists(path) ? null : new FileInfo(path).Length,
             _addedCounter++,
             parent)
         {
