@@ -11,7 +11,7 @@ public sealed class ZipCompressionService
     {
         ArgumentNullException.ThrowIfNull(inputSet);
 
-        Directory.CreateDirectory(Path.GetDirectoryName(inputSet.ArchivePath) is { Length: > 0 } archiveDirectory ? archiveDirectory : inputSet.WorkingRoot);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(inputSet.ArchivePath)) ?? inputSet.WorkingRoot);
         // Building into a temporary file means a failed or cancelled build never leaves a partial
         // archive at ArchivePath.
         var tempArchivePath = Path.Combine(inputSet.WorkingRoot, $"{Guid.NewGuid():N}.zip");

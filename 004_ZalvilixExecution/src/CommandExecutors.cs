@@ -142,7 +142,7 @@ public sealed class DecryptJobExecutor : JobExecutorBase, IJobExecutor
             return configuredPath.Value;
         }
 
-        var directory = Path.GetDirectoryName(encPath) is { Length: > 0 } parent ? parent : Environment.CurrentDirectory;
+        var directory = Path.GetDirectoryName(Path.GetFullPath(encPath)) ?? Environment.CurrentDirectory;
         var stem = Path.GetFileNameWithoutExtension(encPath);
         var candidate = Path.Combine(directory, $"{stem}.enckey");
         if (File.Exists(candidate))

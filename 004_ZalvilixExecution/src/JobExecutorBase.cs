@@ -116,7 +116,7 @@ public abstract class JobExecutorBase
     {
         // The temporary file goes in the same directory as the output, so the final move is a
         // rename within one volume.
-        var directory = Path.GetDirectoryName(outputPath) is { Length: > 0 } parent ? parent : Environment.CurrentDirectory;
+        var directory = Path.GetDirectoryName(Path.GetFullPath(outputPath)) ?? Environment.CurrentDirectory;
         Directory.CreateDirectory(directory);
         return Path.Combine(directory, $".zalvilix-{Guid.NewGuid():N}.tmp");
     }
