@@ -20,7 +20,7 @@ public sealed class CliArgumentMapper
                 string.Empty,
                 true,
                 OverwriteMode.Replace,
-                LogLevel.Info,
+                LogLevel.Information,
                 null,
                 false,
                 false,
@@ -28,7 +28,7 @@ public sealed class CliArgumentMapper
                 SecurityMode.Password,
                 false,
                 null,
-                PasswordInputSourceType.Absent,
+                PasswordInputSourceType.Prompt,
                 null,
                 true);
         }
@@ -101,7 +101,7 @@ public sealed class CliArgumentMapper
             new PasswordInputSource(request.PasswordInputSourceType, request.PasswordSourceValue),
             password,
             string.IsNullOrWhiteSpace(request.KeyFilePath) ? null : new FilePath(request.KeyFilePath),
-            request.SecurityMode == SecurityMode.PasswordKey,
+            request.SecurityMode == SecurityMode.PasswordAndKeyFile,
             string.IsNullOrWhiteSpace(request.LogFilePath) ? null : new FilePath(request.LogFilePath),
             request.LogLevel,
             request.Quiet,
@@ -154,7 +154,7 @@ public sealed class CliArgumentMapper
         if (hasEnv && hasStdin)
             throw new CliArgumentException("--password-env and --password-stdin are mutually exclusive.");
 
-        return hasEnv ? PasswordInputSourceType.EnvironmentVariable : hasStdin ? PasswordInputSourceType.StandardInput : PasswordInputSourceType.Absent;
+        return hasEnv ? PasswordInputSourceType.EnvironmentVariable : hasStdin ? PasswordInputSourceType.StandardInput : PasswordInputSourceType.Prompt;
     }
 
     /// <summary>
@@ -194,8 +194,8 @@ public sealed class CliArgumentMapper
 
         return value.ToLowerInvariant() switch
         {
-            "info" => LogLevel.Info,
-            "warn" => LogLevel.Warn,
+            "info" => LogLevel.Information,
+            "warn" => LogLevel.Warning,
             "error" => LogLevel.Error,
             "debug" => LogLevel.Debug,
             _ => throw new CliArgumentException("Invalid log level: " + value)
@@ -205,7 +205,7 @@ public sealed class CliArgumentMapper
     private static SecurityMode ParseSecurityMode(string value) => value.ToLowerInvariant() switch
     {
         "password" => SecurityMode.Password,
-        "password-key" => SecurityMode.PasswordKey,
+        "password-key" => SecurityMode.PasswordAndKeyFile,
         _ => throw new CliArgumentException("Invalid mode: " + value)
     };
 

@@ -16,13 +16,13 @@ public sealed class CliExitCodeMapper
     public int Map(JobResult result) => result.Outcome switch
     {
         JobOutcome.Succeeded => 0,
-        JobOutcome.SucceededWithWarnings => 6,
+        JobOutcome.PartiallySucceeded => 6,
         JobOutcome.Cancelled => 7,
         _ => result.ErrorCode switch
         {
-            ZalvilixErrorCode.InvalidValue or ZalvilixErrorCode.InvalidOption => 2,
-            ZalvilixErrorCode.UnsupportedCombination => 3,
-            ZalvilixErrorCode.AuthenticationFailed or ZalvilixErrorCode.DecryptionFailed or ZalvilixErrorCode.IntegrityVerificationFailed or ZalvilixErrorCode.MissingPasswordSource => 4,
+            ZalvilixErrorCode.InvalidArgument => 2,
+            ZalvilixErrorCode.UnsupportedOperation => 3,
+            ZalvilixErrorCode.AuthenticationFailed or ZalvilixErrorCode.DecryptionFailed or ZalvilixErrorCode.IntegrityVerificationFailed or ZalvilixErrorCode.PasswordRequired => 4,
             ZalvilixErrorCode.UnsafeEntryPath => 10,
             ZalvilixErrorCode.InputNotFound or ZalvilixErrorCode.OutputConflict or ZalvilixErrorCode.AccessDenied => 9,
             _ => 1
@@ -51,7 +51,7 @@ public sealed class CliValidationService
         {
             // The two mode checks together mean --generate-key-file is accepted exactly when the
             // mode is password-key.
-            if (request.SecurityMode == SecurityMode.PasswordKey && !request.GenerateKeyFile) errors.Add("--mode password-key requires --generate-key-file.");
+            if (request.SecurityMode == SecurityMode.PasswordAndKeyFile && !request.GenerateKeyFile) errors.Add("--mode password-key requires --generate-key-file.");
             if (request.SecurityMode == SecurityMode.Password && request.GenerateKeyFile) errors.Add("--generate-key-file is only allowed with --mode password-key.");
         }
         return errors.Count == 0 ? ValidationResult.Success() : ValidationResult.Failure(errors);
@@ -67,8 +67,8 @@ public sealed class CliPasswordInputResolver
         if (request.CommandType is CommandType.Compress or CommandType.Extract) return null;
         return request.PasswordInputSourceType switch
         {
-            PasswordInputSourceType.Environment => ResolveFromEnvironment(request.PasswordSourceValue),
-            PasswordInputSourceType.Stdin => (await Console.In.ReadToEndAsync().ConfigureAwait(false)).TrimEnd('\r', '\n'),
+            PasswordInputSourceType.EnvironmentVariable => ResolveFromEnvironment(request.PasswordSourceValue),
+            PasswordInputSourceType.StandardInput => (await Console.In.ReadToEndAsync().ConfigureAwait(false)).TrimEnd('\r', '\n'),
             _ => ReadFromPrompt(),
         };
     }

@@ -10,9 +10,9 @@ internal static class Program
     private static async Task<int> Main(string[] args)
     {
         SensitiveDataMasker masker = new();
-        // Console logging starts at Warn, keeping routine messages off the console; text passes
+        // Console logging starts at Warning, keeping routine messages off the console; text passes
         // through the masker first.
-        CompositeLogger logger = new(new ConsoleLogger(masker, LogLevel.Warn));
+        CompositeLogger logger = new(new ConsoleLogger(masker, LogLevel.Warning));
         try
         {
             CliApp app = new(logger, masker);

@@ -11,10 +11,5 @@ public enum CommandType : byte
     Decrypt = 2,
     Compress = 3,
     Extract = 4,
-    Protect = 5,
-    Lock = Encrypt,
-    Unlock = Decrypt,
-    Delete = Protect,
-    Pack = Compress,
-    PackAndEncrypt = Protect
+    Protect = 5
 }

@@ -9,8 +9,5 @@ public enum JobItemOutcome : byte
     Succeeded = 1,
     Skipped = 2,
     Failed = 3,
-    Cancelled = 4,
-    Success = Succeeded,
-    Failure = Failed,
-    Unprocessed = Pending
+    Cancelled = 4
 }

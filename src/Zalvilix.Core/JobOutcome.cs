@@ -9,10 +9,5 @@ public enum JobOutcome : byte
     Succeeded = 1,
     PartiallySucceeded = 2,
     Failed = 3,
-    Cancelled = 4,
-    Success = Succeeded,
-    FailedCompletely = Failed,
-    PartialSuccess = PartiallySucceeded,
-    SucceededWithErrors = PartiallySucceeded,
-    SucceededWithWarnings = PartiallySucceeded
+    Cancelled = 4
 }

@@ -11,7 +11,5 @@ public enum LogLevel : byte
     Information = 2,
     Warning = 3,
     Error = 4,
-    Critical = 4,
-    Info = Information,
-    Warn = Warning
+    Critical = 4
 }

@@ -11,10 +11,5 @@ public enum NameMode : byte
     SuffixTimestamp = 2,
     Preserve = RestoreOriginal,
     Hide = Suffix,
-    Custom = SuffixTimestamp,
-    Original = RestoreOriginal,
-    KeepWithSuffix = Suffix,
-    DateTime = SuffixTimestamp,
-    KeepWithTimestampSuffix = SuffixTimestamp,
-    WithAutoDateSuffix = SuffixTimestamp
+    Custom = SuffixTimestamp
 }

@@ -10,7 +10,5 @@ public enum OverwriteMode : byte
     Replace = 2,
     Fail = Ask,
     Overwrite = Replace,
-    Rename = Skip,
-    Allow = Replace,
-    Deny = Skip
+    Rename = Skip
 }

@@ -9,8 +9,5 @@ public enum PasswordInputSourceType : byte
     Prompt = 1,
     EnvironmentVariable = 2,
     File = 3,
-    StandardInput = 4,
-    Absent = Prompt,
-    Environment = EnvironmentVariable,
-    Stdin = StandardInput
+    StandardInput = 4
 }

@@ -9,9 +9,5 @@ public enum ProcessingMode : byte
     Decrypt = 2,
     Compress = 3,
     Extract = 4,
-    Protect = 5,
-    PackOnly = Compress,
-    RelativeEncryptToZip = Protect,
-    ZipAndProtect = Protect,
-    CompressThenEncrypt = Protect
+    Protect = 5
 }

@@ -6,11 +6,5 @@ namespace Zalvilix.Core;
 public enum SecurityMode : byte
 {
     Password = 1,
-    PasswordAndKeyFile = 2,
-    Standard = Password,
-    Internal = Password,
-    KeyFileRequired = PasswordAndKeyFile,
-    PasswordKey = PasswordAndKeyFile,
-    PasswordKeyFile = PasswordAndKeyFile,
-    Mode2KeyFile = PasswordAndKeyFile
+    PasswordAndKeyFile = 2
 }

@@ -28,15 +28,5 @@ public enum ZalvilixErrorCode : ushort
     AppUnexpectedFailure = 20,
     IntegrityVerificationFailed = 21,
     UnsafeEntryPath = 22,
-    AccessDenied = 23,
-    Cancelled = OperationCancelled,
-    OutputAlreadyExists = OutputConflict,
-    InvalidValue = InvalidArgument,
-    InvalidOption = InvalidArgument,
-    UnsupportedCombination = UnsupportedOperation,
-    PasswordInvalidOrRequired = AuthenticationFailed,
-    MissingPasswordSource = PasswordRequired,
-    ArchiveInvalid = InvalidFormat,
-    OutputWriteFailed = FileSystemError,
-    KeyFileIntegrityFailure = IntegrityVerificationFailed
+    AccessDenied = 23
 }

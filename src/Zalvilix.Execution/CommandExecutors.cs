@@ -41,7 +41,7 @@ public sealed class DecryptJobExecutor : JobExecutorBase, IJobExecutor
         var model = new EncFileReader().Read(stream);
         byte[] keyMaterial = Array.Empty<byte>();
 
-        if (model.FixedHeader.SecurityMode == SecurityMode.Mode2KeyFile)
+        if (model.FixedHeader.SecurityMode == SecurityMode.PasswordAndKeyFile)
         {
             var keyPath = ResolveKeyFilePath(plan, inputPath);
             await using var keyStream = File.OpenRead(keyPath);
@@ -51,7 +51,7 @@ public sealed class DecryptJobExecutor : JobExecutorBase, IJobExecutor
             // wrong or tampered key file never reaches key derivation.
             if (!_keyFileIntegrityService.Verify(keyFile))
             {
-                return new JobItemResult(inputPath, JobItemOutcome.Failed, ZalvilixErrorCode.KeyFileIntegrityFailure, "Key file integrity check failed.");
+                return new JobItemResult(inputPath, JobItemOutcome.Failed, ZalvilixErrorCode.IntegrityVerificationFailed, "Key file integrity check failed.");
             }
 
             // Key-file mode requires a KeyId in the header; its absence is treated as corrupt data
@@ -60,7 +60,7 @@ public sealed class DecryptJobExecutor : JobExecutorBase, IJobExecutor
             var validator = EncKeyFormatValidator.ValidateKeyIdMatch(keyId, keyFile);
             if (!validator.IsValid)
             {
-                return new JobItemResult(inputPath, JobItemOutcome.Failed, ZalvilixErrorCode.KeyFileIntegrityFailure, "KeyId mismatch.");
+                return new JobItemResult(inputPath, JobItemOutcome.Failed, ZalvilixErrorCode.IntegrityVerificationFailed, "KeyId mismatch.");
             }
 
             keyMaterial = keyFile.VariableHeader.KeyMaterial;
@@ -95,7 +95,7 @@ public sealed class DecryptJobExecutor : JobExecutorBase, IJobExecutor
         // Decrypted bytes go through ZIP extraction when the payload was compressed before
         // encryption or the original item was a directory; only the remaining case writes the
         // plaintext straight out as a single file.
-        if (model.FixedHeader.ProcessingMode == ProcessingMode.CompressThenEncrypt
+        if (model.FixedHeader.ProcessingMode == ProcessingMode.Protect
             || model.FixedHeader.OriginalType == OriginalItemType.Directory)
         {
             return await _workspaceService.RunScopedAsync(async workspace =>
@@ -173,8 +173,8 @@ public sealed class DecryptJobExecutor : JobExecutorBase, IJobExecutor
 
         return plan.Options.NameMode switch
         {
-            NameMode.KeepWithSuffix => originalName + "_decrypted" + originalExtension,
-            NameMode.KeepWithTimestampSuffix => AppendTimestampSuffix(originalName, originalExtension),
+            NameMode.Suffix => originalName + "_decrypted" + originalExtension,
+            NameMode.SuffixTimestamp => AppendTimestampSuffix(originalName, originalExtension),
             _ => originalName + originalExtension
         };
     }
@@ -231,7 +231,7 @@ public sealed class CompressJobExecutor : JobExecutorBase, IJobExecutor
         var archiveName = _archiveNamingService.BuildArchiveFileName(inputPath);
         // With the timestamp mode the ".zip" extension is dropped and re-added so the suffix lands
         // before it; other name modes keep the naming service's name unchanged.
-        var withTimestamp = plan.Options.NameMode == NameMode.KeepWithTimestampSuffix
+        var withTimestamp = plan.Options.NameMode == NameMode.SuffixTimestamp
             ? AppendTimestampSuffix(Path.GetFileNameWithoutExtension(archiveName), ".zip")
             : archiveName;
         var outputPath = ResolveOutputPath(plan, withTimestamp);

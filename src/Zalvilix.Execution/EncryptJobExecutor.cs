@@ -7,8 +7,8 @@ using System.Text;
 namespace Zalvilix.Execution;
 
 /// <summary>
-/// Encrypts a single file into the .enc format. In PasswordKeyFile mode it also writes a matching
-/// .enckey file to the options' key file path, or beside it when none is given.
+/// Encrypts a single file into the .enc format. In PasswordAndKeyFile mode it also writes a
+/// matching .enckey file to the options' key file path, or beside it when none is given.
 /// </summary>
 public sealed class EncryptJobExecutor : JobExecutorBase, IJobExecutor
 {
@@ -47,11 +47,11 @@ public sealed class EncryptJobExecutor : JobExecutorBase, IJobExecutor
         // Directories are rejected here; protect handles them.
         if (Directory.Exists(inputPath))
         {
-            return new JobItemResult(inputPath, JobItemOutcome.Failure, ZalvilixErrorCode.UnsupportedOperation, "Encrypt supports file inputs only. Use protect for directories.");
+            return new JobItemResult(inputPath, JobItemOutcome.Failed, ZalvilixErrorCode.UnsupportedOperation, "Encrypt supports file inputs only. Use protect for directories.");
         }
 
         var plaintext = await ReadAllBytesAsync(inputPath, cancellationToken).ConfigureAwait(false);
-        var outputName = plan.Options.NameMode == NameMode.WithAutoDateSuffix
+        var outputName = plan.Options.NameMode == NameMode.SuffixTimestamp
             ? AppendTimestampSuffix(Path.GetFileName(inputPath), ".enc")
             : Path.GetFileName(inputPath) + ".enc";
         var outputPath = ResolveOutputPath(plan, outputName);
@@ -66,7 +66,7 @@ public sealed class EncryptJobExecutor : JobExecutorBase, IJobExecutor
 
         KeyId? keyId = null;
         var keyMaterial = Array.Empty<byte>();
-        if (plan.Options.SecurityMode == SecurityMode.PasswordKeyFile)
+        if (plan.Options.SecurityMode == SecurityMode.PasswordAndKeyFile)
         {
             var generated = _keyFileMaterialGenerator.Generate();
             keyId = generated.KeyId;
@@ -131,7 +131,7 @@ public sealed class EncryptJobExecutor : JobExecutorBase, IJobExecutor
             {
                 new EncFileWriter().Write(stream, fileModel);
             }
-            if (plan.Options.SecurityMode == SecurityMode.PasswordKeyFile && keyId is not null)
+            if (plan.Options.SecurityMode == SecurityMode.PasswordAndKeyFile && keyId is not null)
             {
                 var keyFilePath = plan.Options.KeyFilePath?.Value ?? Path.ChangeExtension(outputPath, ".enckey");
                 var keyConflict = await HandleOverwriteAsync(inputPath, keyFilePath, plan, cancellationToken).ConfigureAwait(false);
@@ -193,6 +193,6 @@ public sealed class EncryptJobExecutor : JobExecutorBase, IJobExecutor
             ["output"] = outputPath
         });
 
-        return new JobItemResult(inputPath, JobItemOutcome.Success, ZalvilixErrorCode.None, outputPath);
+        return new JobItemResult(inputPath, JobItemOutcome.Succeeded, ZalvilixErrorCode.None, outputPath);
     }
 }

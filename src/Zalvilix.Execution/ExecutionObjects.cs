@@ -38,8 +38,8 @@ public sealed class ExecutionSummaryBuilder
     {
         var succeeded = items.Count(item => item.Outcome == JobItemOutcome.Succeeded);
         var failed = items.Count(item => item.Outcome == JobItemOutcome.Failed);
-        // Skipped, Cancelled and Unprocessed items are all counted as skipped.
-        var skipped = items.Count(item => item.Outcome is JobItemOutcome.Skipped or JobItemOutcome.Cancelled or JobItemOutcome.Unprocessed);
+        // Skipped, Cancelled and Pending items are all counted as skipped.
+        var skipped = items.Count(item => item.Outcome is JobItemOutcome.Skipped or JobItemOutcome.Cancelled or JobItemOutcome.Pending);
         return new ExecutionSummary(items.Count, succeeded, failed, skipped, duration);
     }
 }
@@ -53,7 +53,7 @@ public sealed class FailedItemsRetryBuilder
 public sealed class UnprocessedItemsRetryBuilder
 {
     public IReadOnlyList<string> Build(IReadOnlyList<JobItemResult> items)
-        => items.Where(item => item.Outcome == JobItemOutcome.Unprocessed).Select(item => item.ItemName).ToArray();
+        => items.Where(item => item.Outcome == JobItemOutcome.Pending).Select(item => item.ItemName).ToArray();
 }
 
 public sealed class RetryPlanBuilder
@@ -62,7 +62,7 @@ public sealed class RetryPlanBuilder
     private readonly UnprocessedItemsRetryBuilder _unprocessedItemsRetryBuilder = new();
 
     /// <summary>
-    /// Only Failed and Unprocessed items are offered for retry. Cancelled items are counted as
+    /// Only Failed and Pending items are offered for retry. Cancelled items are counted as
     /// skipped but never retried.
     /// </summary>
     public RetryPlan Build(IReadOnlyList<JobItemResult> items)
@@ -86,10 +86,10 @@ public sealed class ExecutionErrorMapper
     {
         OperationCanceledException => ZalvilixErrorCode.OperationCancelled,
         FileNotFoundException => ZalvilixErrorCode.InputNotFound,
-        UnauthorizedAccessException => ZalvilixErrorCode.OutputWriteFailed,
-        InvalidDataException => ZalvilixErrorCode.ArchiveInvalid,
-        System.Security.Cryptography.CryptographicException => ZalvilixErrorCode.PasswordInvalidOrRequired,
-        IOException => ZalvilixErrorCode.OutputWriteFailed,
+        UnauthorizedAccessException => ZalvilixErrorCode.FileSystemError,
+        InvalidDataException => ZalvilixErrorCode.InvalidFormat,
+        System.Security.Cryptography.CryptographicException => ZalvilixErrorCode.AuthenticationFailed,
+        IOException => ZalvilixErrorCode.FileSystemError,
         _ => ZalvilixErrorCode.AppUnexpectedFailure
     };
 }
@@ -104,12 +104,12 @@ public sealed class JobResultFactory
         var summary = _summaryBuilder.Build(items, duration);
         var retry = _retryPlanBuilder.Build(items);
         // Cancellation overrides every count. With 3 items and 2 succeeded, the outcome is
-        // SucceededWithErrors. An empty list counts as Succeeded, because 0 equals 0.
+        // PartiallySucceeded. An empty list counts as Succeeded, because 0 equals 0.
         var outcome = cancelled
             ? JobOutcome.Cancelled
             : summary.SucceededItems == items.Count
                 ? JobOutcome.Succeeded
-                : summary.SucceededItems > 0 ? JobOutcome.SucceededWithErrors : JobOutcome.FailedCompletely;
+                : summary.SucceededItems > 0 ? JobOutcome.PartiallySucceeded : JobOutcome.Failed;
         return new JobResult(
             outcome,
             summary,
@@ -118,7 +118,7 @@ public sealed class JobResultFactory
             outcome switch
             {
                 JobOutcome.Succeeded => ZalvilixErrorCode.None,
-                JobOutcome.SucceededWithErrors => ZalvilixErrorCode.None,
+                JobOutcome.PartiallySucceeded => ZalvilixErrorCode.None,
                 JobOutcome.Cancelled => ZalvilixErrorCode.OperationCancelled,
                 _ => items.LastOrDefault(item => item.ErrorCode != ZalvilixErrorCode.None)?.ErrorCode ?? ZalvilixErrorCode.AppUnexpectedFailure
             });

@@ -37,13 +37,13 @@ public sealed class JobExecutionEngine
         CancellationToken cancellationToken = default,
         IOverwriteConfirmationService? overwriteConfirmationService = null)
     {
-        // A failed validation returns one Failure item per error message, with no timing and
+        // A failed validation returns one Failed item per error message, with no timing and
         // without running anything.
         var validation = _jobPlanner.Validate(request);
         if (!validation.IsValid)
         {
             var invalidItems = validation.Errors
-                .Select(error => new JobItemResult(error, JobItemOutcome.Failure, ZalvilixErrorCode.InvalidArgument, error))
+                .Select(error => new JobItemResult(error, JobItemOutcome.Failed, ZalvilixErrorCode.InvalidArgument, error))
                 .ToArray();
             return _jobResultFactory.Create(invalidItems, TimeSpan.Zero, cancelled: false);
         }
@@ -54,7 +54,7 @@ public sealed class JobExecutionEngine
         if (!_executors.TryGetValue(plan.CommandType, out var executor))
         {
             return _jobResultFactory.Create(
-                [new JobItemResult(plan.CommandType.ToString(), JobItemOutcome.Failure, ZalvilixErrorCode.UnsupportedOperation, "Unsupported command.")],
+                [new JobItemResult(plan.CommandType.ToString(), JobItemOutcome.Failed, ZalvilixErrorCode.UnsupportedOperation, "Unsupported command.")],
                 TimeSpan.Zero,
                 cancelled: false);
         }
@@ -65,11 +65,11 @@ public sealed class JobExecutionEngine
         for (var i = 0; i < plan.InputPaths.Count; i++)
         {
             var inputPath = plan.InputPaths[i];
-            // Once cancellation is seen, every remaining input is still recorded as Unprocessed, so
+            // Once cancellation is seen, every remaining input is still recorded as Pending, so
             // the result keeps one item per input path and offers them for retry.
             if (cancellationToken.IsCancellationRequested)
             {
-                items.Add(new JobItemResult(inputPath, JobItemOutcome.Unprocessed, ZalvilixErrorCode.Cancelled, "Cancelled before execution."));
+                items.Add(new JobItemResult(inputPath, JobItemOutcome.Pending, ZalvilixErrorCode.OperationCancelled, "Cancelled before execution."));
                 continue;
             }
 
@@ -84,24 +84,24 @@ public sealed class JobExecutionEngine
             catch (OverwriteCancelledException)
             {
                 // A Cancel answer to an overwrite prompt ends the whole job. Every later input is
-                // marked Unprocessed and the result is flagged as cancelled.
-                items.Add(new JobItemResult(inputPath, JobItemOutcome.Cancelled, ZalvilixErrorCode.Cancelled, "Cancelled by overwrite confirmation."));
+                // marked Pending and the result is flagged as cancelled.
+                items.Add(new JobItemResult(inputPath, JobItemOutcome.Cancelled, ZalvilixErrorCode.OperationCancelled, "Cancelled by overwrite confirmation."));
                 foreach (var remainingPath in plan.InputPaths.Skip(i + 1))
                 {
-                    items.Add(new JobItemResult(remainingPath, JobItemOutcome.Unprocessed, ZalvilixErrorCode.Cancelled, "Cancelled before execution."));
+                    items.Add(new JobItemResult(remainingPath, JobItemOutcome.Pending, ZalvilixErrorCode.OperationCancelled, "Cancelled before execution."));
                 }
 
                 return _jobResultFactory.Create(items, DateTimeOffset.UtcNow - started, cancelled: true);
             }
             catch (OperationCanceledException)
             {
-                items.Add(new JobItemResult(inputPath, JobItemOutcome.Cancelled, ZalvilixErrorCode.Cancelled, "Cancelled."));
+                items.Add(new JobItemResult(inputPath, JobItemOutcome.Cancelled, ZalvilixErrorCode.OperationCancelled, "Cancelled."));
             }
             catch (Exception exception)
             {
                 _logger.Error("Execution failed.", exception, new Dictionary<string, string> { ["input"] = inputPath });
                 // Any other exception fails only this item; the loop goes on with the next input.
-                items.Add(new JobItemResult(inputPath, JobItemOutcome.Failure, _errorMapper.Map(exception), exception.Message));
+                items.Add(new JobItemResult(inputPath, JobItemOutcome.Failed, _errorMapper.Map(exception), exception.Message));
             }
         }
 

@@ -58,15 +58,15 @@ public abstract class JobExecutorBase
 
         switch (plan.Options.OverwriteMode)
         {
-            case OverwriteMode.Allow:
+            case OverwriteMode.Replace:
                 return null;
-            case OverwriteMode.Deny:
-                return new JobItemResult(inputPath, JobItemOutcome.Skipped, ZalvilixErrorCode.OutputAlreadyExists, "Output already exists.");
-            // Ask with no confirmation service set behaves like Deny.
+            case OverwriteMode.Skip:
+                return new JobItemResult(inputPath, JobItemOutcome.Skipped, ZalvilixErrorCode.OutputConflict, "Output already exists.");
+            // Ask with no confirmation service set behaves like Skip.
             case OverwriteMode.Ask:
                 if (plan.OverwriteConfirmationService is null)
                 {
-                    return new JobItemResult(inputPath, JobItemOutcome.Skipped, ZalvilixErrorCode.OutputAlreadyExists, "Output already exists.");
+                    return new JobItemResult(inputPath, JobItemOutcome.Skipped, ZalvilixErrorCode.OutputConflict, "Output already exists.");
                 }
 
                 var decision = await plan.OverwriteConfirmationService.ConfirmAsync(
@@ -76,12 +76,12 @@ public abstract class JobExecutorBase
                 return decision switch
                 {
                     OverwritePromptDecision.Replace => null,
-                    OverwritePromptDecision.Skip => new JobItemResult(inputPath, JobItemOutcome.Skipped, ZalvilixErrorCode.OutputAlreadyExists, "Output already exists."),
+                    OverwritePromptDecision.Skip => new JobItemResult(inputPath, JobItemOutcome.Skipped, ZalvilixErrorCode.OutputConflict, "Output already exists."),
                     OverwritePromptDecision.Cancel => throw new OverwriteCancelledException(inputPath, outputPath),
                     _ => throw new InvalidOperationException("Unknown overwrite decision.")
                 };
             default:
-                return new JobItemResult(inputPath, JobItemOutcome.Failure, ZalvilixErrorCode.OutputAlreadyExists, "Unsupported overwrite mode.");
+                return new JobItemResult(inputPath, JobItemOutcome.Failed, ZalvilixErrorCode.OutputConflict, "Unsupported overwrite mode.");
         }
     }
 

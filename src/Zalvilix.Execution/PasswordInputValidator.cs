@@ -6,7 +6,7 @@ public sealed class PasswordInputValidator
 {
     public ValidationResult Validate(JobRequest request)
     {
-        var requiresPassword = request.CommandType is CommandType.Lock or CommandType.Unlock or CommandType.Delete;
+        var requiresPassword = request.CommandType is CommandType.Encrypt or CommandType.Decrypt or CommandType.Protect;
         if (!requiresPassword)
         {
             return ValidationResult.Success();

@@ -36,8 +36,8 @@ public sealed class ProtectJobExecutor : JobExecutorBase, IJobExecutor
             var archiveInput = new ArchiveInputSet([inputPath], workspace, tempZipPath, _archiveNamingService.BuildRootEntryName(inputPath), PreserveDirectoryStructure: true);
             await _zipCompressionService.BuildArchiveAsync(archiveInput, cancellationToken).ConfigureAwait(false);
             // The encrypt step receives a copy of the plan retagged as an Encrypt command in
-            // ZipAndProtect mode. The caller's plan is left unchanged.
-            var archivePlan = plan with { CommandType = CommandType.Encrypt, Options = plan.Options with { ProcessingMode = ProcessingMode.ZipAndProtect } };
+            // Protect mode. The caller's plan is left unchanged.
+            var archivePlan = plan with { CommandType = CommandType.Encrypt, Options = plan.Options with { ProcessingMode = ProcessingMode.Protect } };
             var result = await _encryptJobExecutor.ExecuteAsync(archivePlan, tempZipPath, cancellationToken).ConfigureAwait(false);
             // Retry lists are built from ItemName. Without this line they would name the temporary
             // zip instead of the user's input.

@@ -6,7 +6,7 @@ public sealed class FileLogger : LoggerBase, IDisposable
 {
     private readonly StreamWriter _writer;
 
-    public FileLogger(string filePath, SensitiveDataMasker masker, LogLevel minimumLevel = LogLevel.Info)
+    public FileLogger(string filePath, SensitiveDataMasker masker, LogLevel minimumLevel = LogLevel.Information)
         : base(masker, minimumLevel)
     {
         // Creates the parent folder first so opening the file does not fail on a missing

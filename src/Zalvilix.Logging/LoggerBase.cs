@@ -4,7 +4,7 @@ namespace Zalvilix.Logging;
 
 public abstract class LoggerBase : ILogger
 {
-    protected LoggerBase(SensitiveDataMasker masker, LogLevel minimumLevel = LogLevel.Info)
+    protected LoggerBase(SensitiveDataMasker masker, LogLevel minimumLevel = LogLevel.Information)
     {
         Masker = masker;
         MinimumLevel = minimumLevel;
@@ -33,10 +33,10 @@ public abstract class LoggerBase : ILogger
         Log(new LogEntry(DateTimeOffset.UtcNow, LogLevel.Debug, message, null, properties));
 
     public void Info(string message, IReadOnlyDictionary<string, string>? properties = null) =>
-        Log(new LogEntry(DateTimeOffset.UtcNow, LogLevel.Info, message, null, properties));
+        Log(new LogEntry(DateTimeOffset.UtcNow, LogLevel.Information, message, null, properties));
 
     public void Warn(string message, IReadOnlyDictionary<string, string>? properties = null) =>
-        Log(new LogEntry(DateTimeOffset.UtcNow, LogLevel.Warn, message, null, properties));
+        Log(new LogEntry(DateTimeOffset.UtcNow, LogLevel.Warning, message, null, properties));
 
     public void Error(string message, Exception? exception = null, IReadOnlyDictionary<string, string>? properties = null) =>
         Log(new LogEntry(DateTimeOffset.UtcNow, LogLevel.Error, message, exception, properties));

@@ -10,7 +10,7 @@ public sealed class UiBufferLogger : LoggerBase
     /// </summary>
     private readonly ConcurrentQueue<LogEntry> _entries = new();
 
-    public UiBufferLogger(SensitiveDataMasker masker, LogLevel minimumLevel = LogLevel.Info)
+    public UiBufferLogger(SensitiveDataMasker masker, LogLevel minimumLevel = LogLevel.Information)
         : base(masker, minimumLevel)
     {
     }

@@ -45,7 +45,7 @@ public sealed class EngineTests : IDisposable
 
     private string Path(params string[] parts) => System.IO.Path.Combine([_root, .. parts]);
 
-    private JobRequest Request(CommandType command, IReadOnlyList<string> paths, string output, SecurityMode security = SecurityMode.Standard, string? keyFile = null) => new(
+    private JobRequest Request(CommandType command, IReadOnlyList<string> paths, string output, SecurityMode security = SecurityMode.Password, string? keyFile = null) => new(
         command,
         new JobTarget(paths, new OutputTarget(output, true), OriginalItemType.File),
         new JobOptions(security, (ProcessingMode)command, NameMode.RestoreOriginal, OverwriteMode.Ask, PasswordInputSource.Prompt("gui"), "correct horse", keyFile is null ? null : new FilePath(keyFile), keyFile is not null),
@@ -90,8 +90,8 @@ public sealed class EngineTests : IDisposable
     {
         var keyFile = Path("keys", "k.enckey");
 
-        var encrypted = await _service.ExecuteEncryptAsync(Request(CommandType.Encrypt, [Path("docs", "one.txt")], Path("enc"), SecurityMode.KeyFileRequired, keyFile));
-        var decrypted = await _service.ExecuteDecryptAsync(Request(CommandType.Decrypt, [Path("enc", "one.txt.enc")], Path("plain"), SecurityMode.KeyFileRequired, keyFile));
+        var encrypted = await _service.ExecuteEncryptAsync(Request(CommandType.Encrypt, [Path("docs", "one.txt")], Path("enc"), SecurityMode.PasswordAndKeyFile, keyFile));
+        var decrypted = await _service.ExecuteDecryptAsync(Request(CommandType.Decrypt, [Path("enc", "one.txt.enc")], Path("plain"), SecurityMode.PasswordAndKeyFile, keyFile));
 
         Assert.Equal((JobOutcome.Succeeded, JobOutcome.Succeeded), (encrypted.Outcome, decrypted.Outcome));
         Assert.Equal([Path("enc", "one.txt.enc")], Directory.GetFiles(Path("enc")));
@@ -101,8 +101,8 @@ public sealed class EngineTests : IDisposable
         // Replacing the .enc but keeping the key file leaves the earlier .enc as it was, and a key
         // file that cannot be written leaves no .enc behind.
         var earlier = File.ReadAllBytes(Path("enc", "one.txt.enc"));
-        var kept = await _service.ExecuteEncryptAsync(Request(CommandType.Encrypt, [Path("docs", "one.txt")], Path("enc"), SecurityMode.KeyFileRequired, keyFile), overwriteConfirmationService: new Answers(OverwritePromptDecision.Replace, OverwritePromptDecision.Skip));
-        var unwritable = await _service.ExecuteEncryptAsync(Request(CommandType.Encrypt, [Path("docs", "one.txt")], Path("lost"), SecurityMode.KeyFileRequired, Path("three.txt", "k.enckey")));
+        var kept = await _service.ExecuteEncryptAsync(Request(CommandType.Encrypt, [Path("docs", "one.txt")], Path("enc"), SecurityMode.PasswordAndKeyFile, keyFile), overwriteConfirmationService: new Answers(OverwritePromptDecision.Replace, OverwritePromptDecision.Skip));
+        var unwritable = await _service.ExecuteEncryptAsync(Request(CommandType.Encrypt, [Path("docs", "one.txt")], Path("lost"), SecurityMode.PasswordAndKeyFile, Path("three.txt", "k.enckey")));
 
         Assert.Equal(JobItemOutcome.Skipped, kept.Items[0].Outcome);
         Assert.Equal(earlier, File.ReadAllBytes(Path("enc", "one.txt.enc")));

@@ -53,8 +53,8 @@ public sealed class ExecutionStateController : ObservableObject
         // Any outcome not listed maps to Failed.
         State = outcome switch
         {
-            JobOutcome.Success => GuiExecutionState.Succeeded,
-            JobOutcome.PartialSuccess => GuiExecutionState.PartiallySucceeded,
+            JobOutcome.Succeeded => GuiExecutionState.Succeeded,
+            JobOutcome.PartiallySucceeded => GuiExecutionState.PartiallySucceeded,
             JobOutcome.Cancelled => GuiExecutionState.Cancelled,
             _ => GuiExecutionState.Failed,
         };

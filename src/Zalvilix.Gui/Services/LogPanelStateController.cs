@@ -14,11 +14,11 @@ public sealed class LogPanelStateController : ObservableObject
     }
 
     /// <summary>
-    /// This only ever expands the panel. Success leaves the current state unchanged.
+    /// This only ever expands the panel. Succeeded leaves the current state unchanged.
     /// </summary>
     public void ApplyOutcome(JobOutcome outcome)
     {
-        if (outcome == JobOutcome.PartialSuccess ||
+        if (outcome == JobOutcome.PartiallySucceeded ||
             outcome == JobOutcome.Failed ||
             outcome == JobOutcome.Cancelled)
         {

@@ -339,8 +339,8 @@ public abstract class BaseTabViewModel : ObservableObject
             ProgressValue = 100;
             CurrentItem = result.Outcome switch
             {
-                JobOutcome.Success => "すべての処理が完了しました。",
-                JobOutcome.PartialSuccess => "一部の対象を処理できませんでした。",
+                JobOutcome.Succeeded => "すべての処理が完了しました。",
+                JobOutcome.PartiallySucceeded => "一部の対象を処理できませんでした。",
                 JobOutcome.Cancelled => "処理をキャンセルしました。",
                 _ => "処理を完了できませんでした。"
             };

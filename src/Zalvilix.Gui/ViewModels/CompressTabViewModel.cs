@@ -35,7 +35,7 @@ public sealed class CompressTabViewModel : BaseTabViewModel
 
     /// <summary>
     /// Fixed text shown to the user; the ZIP-only and structure-preserving behaviour itself is
-    /// decided by the Pack job, not this class.
+    /// decided by the Compress job, not this class.
     /// </summary>
     public string Description => "ZIP のみ対応しています。フォルダ構造は保持されます。";
     public override void NotifyAdditionalCommandStates()
@@ -68,10 +68,10 @@ public sealed class CompressTabViewModel : BaseTabViewModel
     {
         // The item type is Directory when any path is a folder, otherwise File.
         var target = new JobTarget(paths, new OutputTarget(OutputPath, true), paths.Any(Directory.Exists) ? OriginalItemType.Directory : OriginalItemType.File);
-        // Standard mode with a null password and key file; the name mode is taken from the encrypt
+        // Password mode with a null password and key file; the name mode is taken from the encrypt
         // setting.
-        var options = new JobOptions(SecurityMode.Standard, ProcessingMode.PackOnly, Settings.EncryptNameMode, Settings.OverwriteMode, PasswordInputSource.Prompt("none"), null, null, false, null, Settings.LogLevel, false, true, false);
-        return new JobRequest(CommandType.Pack, target, options, DateTimeOffset.UtcNow);
+        var options = new JobOptions(SecurityMode.Password, ProcessingMode.Compress, Settings.EncryptNameMode, Settings.OverwriteMode, PasswordInputSource.Prompt("none"), null, null, false, null, Settings.LogLevel, false, true, false);
+        return new JobRequest(CommandType.Compress, target, options, DateTimeOffset.UtcNow);
     }
 
     private void BrowseOutputPath()

@@ -167,7 +167,7 @@ public sealed class DecryptTabViewModel : BaseTabViewModel
 
     protected override JobRequest CreateRequest(IReadOnlyList<string> paths)
     {
-        var securityMode = NeedsKeyFile ? SecurityMode.KeyFileRequired : SecurityMode.Standard;
+        var securityMode = NeedsKeyFile ? SecurityMode.PasswordAndKeyFile : SecurityMode.Password;
         var target = new JobTarget(paths, new OutputTarget(OutputPath, true), OriginalItemType.File);
         var options = new JobOptions(securityMode, ProcessingMode.Decrypt, SelectedNameMode, Settings.OverwriteMode, PasswordInputSource.Prompt("gui"), Password, string.IsNullOrWhiteSpace(KeyFilePath) ? null : new FilePath(KeyFilePath), NeedsKeyFile, null, Settings.LogLevel, false, true, false);
         return new JobRequest(CommandType.Decrypt, target, options, DateTimeOffset.UtcNow);
@@ -192,7 +192,7 @@ public sealed class DecryptTabViewModel : BaseTabViewModel
             // Parses the file header to read its security mode; the stream is closed when the try
             // block ends.
             var model = new EncFileReader().Read(stream);
-            NeedsKeyFile = model.FixedHeader.SecurityMode == SecurityMode.KeyFileRequired;
+            NeedsKeyFile = model.FixedHeader.SecurityMode == SecurityMode.PasswordAndKeyFile;
             DetectedSecurityText = NeedsKeyFile
                 ? "このファイルはパスワードと鍵ファイルの両方が必要です。"
                 : "このファイルはパスワードのみで復号できます。";

@@ -11,7 +11,7 @@ using Zalvilix.Gui.Services;
 namespace Zalvilix.Gui.ViewModels;
 
 /// <summary>
-/// Encrypt tab: builds an Encrypt or PackAndEncrypt job from the checked paths, password and
+/// Encrypt tab: builds an Encrypt or Protect job from the checked paths, password and
 /// optional key file settings.
 /// </summary>
 public sealed class EncryptTabViewModel : BaseTabViewModel
@@ -311,11 +311,11 @@ public sealed class EncryptTabViewModel : BaseTabViewModel
         var keyFileDirectory = string.IsNullOrWhiteSpace(KeyFileDirectory) ? OutputPath : KeyFileDirectory;
         // The key file path is null in standard mode, so JobOptions gets no key file.
         var resolvedKeyFilePath = HighSecurityModeEnabled ? Path.Combine(keyFileDirectory, KeyFileName) : null;
-        var securityMode = HighSecurityModeEnabled ? SecurityMode.KeyFileRequired : SecurityMode.Standard;
-        var processingMode = zip ? ProcessingMode.RelativeEncryptToZip : ProcessingMode.Encrypt;
+        var securityMode = HighSecurityModeEnabled ? SecurityMode.PasswordAndKeyFile : SecurityMode.Password;
+        var processingMode = zip ? ProcessingMode.Protect : ProcessingMode.Encrypt;
 
         return new JobRequest(
-            zip ? CommandType.PackAndEncrypt : CommandType.Encrypt,
+            zip ? CommandType.Protect : CommandType.Encrypt,
             new JobTarget(paths, new OutputTarget(OutputPath, true), hasDirectoryTargets ? OriginalItemType.Directory : OriginalItemType.File),
             new JobOptions(
                 securityMode,

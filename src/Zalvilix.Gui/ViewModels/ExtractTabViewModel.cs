@@ -116,7 +116,7 @@ public sealed class ExtractTabViewModel : BaseTabViewModel
             CommandType.Extract,
             new JobTarget(paths, new OutputTarget(OutputPath, true), OriginalItemType.File),
             new JobOptions(
-                SecurityMode.Internal,
+                SecurityMode.Password,
                 ProcessingMode.Extract,
                 SelectedNameMode,
                 Settings.OverwriteMode,

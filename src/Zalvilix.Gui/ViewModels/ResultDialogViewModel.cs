@@ -5,7 +5,7 @@ namespace Zalvilix.Gui.ViewModels;
 
 /// <summary>
 /// Read-only texts for the result dialog, fixed at construction from the job outcome. Any outcome
-/// that isn't Success, PartialSuccess or Cancelled is shown as a failure.
+/// that isn't Succeeded, PartiallySucceeded or Cancelled is shown as a failure.
 /// </summary>
 public sealed class ResultDialogViewModel : ObservableObject
 {
@@ -15,22 +15,22 @@ public sealed class ResultDialogViewModel : ObservableObject
         OutputPath = outputPath;
         Title = result.Outcome switch
         {
-            JobOutcome.Success => "処理が完了しました",
-            JobOutcome.PartialSuccess => "処理は完了しましたが、一部失敗があります",
+            JobOutcome.Succeeded => "処理が完了しました",
+            JobOutcome.PartiallySucceeded => "処理は完了しましたが、一部失敗があります",
             JobOutcome.Cancelled => "処理をキャンセルしました",
             _ => "処理を完了できませんでした"
         };
         OutcomeLabel = result.Outcome switch
         {
-            JobOutcome.Success => "成功",
-            JobOutcome.PartialSuccess => "一部失敗",
+            JobOutcome.Succeeded => "成功",
+            JobOutcome.PartiallySucceeded => "一部失敗",
             JobOutcome.Cancelled => "キャンセル",
             _ => "失敗"
         };
         Summary = result.Outcome switch
         {
-            JobOutcome.Success => "すべての対象を正常に処理しました。",
-            JobOutcome.PartialSuccess => "一部の対象は処理できませんでした。詳細はログをご確認ください。",
+            JobOutcome.Succeeded => "すべての対象を正常に処理しました。",
+            JobOutcome.PartiallySucceeded => "一部の対象は処理できませんでした。詳細はログをご確認ください。",
             JobOutcome.Cancelled => "完了済みの結果は保持されています。必要に応じて未処理分を再実行してください。",
             _ => "処理に失敗しました。詳細はログをご確認ください。"
         };
@@ -39,8 +39,8 @@ public sealed class ResultDialogViewModel : ObservableObject
         // code other than None supplies the cause, and the log is named when there is none.
         CountSummary = result.Outcome switch
         {
-            JobOutcome.Success => $"対象件数 {result.Summary.TotalItems} 件 / 成功 {result.Summary.SucceededItems} 件",
-            JobOutcome.PartialSuccess => $"成功 {result.Summary.SucceededItems} 件 / 失敗 {result.Summary.FailedItems} 件 / スキップ {result.Summary.SkippedItems} 件",
+            JobOutcome.Succeeded => $"対象件数 {result.Summary.TotalItems} 件 / 成功 {result.Summary.SucceededItems} 件",
+            JobOutcome.PartiallySucceeded => $"成功 {result.Summary.SucceededItems} 件 / 失敗 {result.Summary.FailedItems} 件 / スキップ {result.Summary.SkippedItems} 件",
             JobOutcome.Cancelled => $"完了 {result.Summary.SucceededItems} 件 / 未処理 {(result.RetryPlan.UnprocessedPaths?.Count ?? 0)} 件",
             _ => "主な原因: " + (result.Items.FirstOrDefault(item => item.ErrorCode != ZalvilixErrorCode.None)?.Message ?? "ログに詳細を記録しました。")
         };

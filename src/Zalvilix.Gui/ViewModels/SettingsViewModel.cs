@@ -44,26 +44,26 @@ public sealed class SettingsViewModel : ObservableObject
     ];
 
     /// <summary>
-    /// Encryption offers no Original option, unlike decryption.
+    /// Encryption offers no RestoreOriginal option, unlike decryption.
     /// </summary>
     public IReadOnlyList<SelectionOption<NameMode>> EncryptNameModeOptions { get; } =
     [
-        new("末尾に日時を付ける", NameMode.DateTime),
+        new("末尾に日時を付ける", NameMode.SuffixTimestamp),
         new("末尾に suffix を付ける", NameMode.Suffix)
     ];
 
     public IReadOnlyList<SelectionOption<NameMode>> DecryptNameModeOptions { get; } =
     [
-        new("元の名前に戻す", NameMode.Original),
+        new("元の名前に戻す", NameMode.RestoreOriginal),
         new("末尾に suffix を付ける", NameMode.Suffix),
-        new("末尾に日時を付ける", NameMode.DateTime)
+        new("末尾に日時を付ける", NameMode.SuffixTimestamp)
     ];
 
     public IReadOnlyList<SelectionOption<OverwriteMode>> OverwriteModeOptions { get; } =
     [
         new("毎回確認する", OverwriteMode.Ask),
         new("既存ファイルはスキップする", OverwriteMode.Skip),
-        new("既存ファイルを上書きする", OverwriteMode.Overwrite)
+        new("既存ファイルを上書きする", OverwriteMode.Replace)
     ];
 
     public IReadOnlyList<SelectionOption<LogLevel>> LogLevelOptions { get; } =
