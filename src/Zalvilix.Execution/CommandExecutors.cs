@@ -72,7 +72,7 @@ public sealed class DecryptJobExecutor : JobExecutorBase, IJobExecutor
             model.FixedHeader.Argon2MemoryCostKb,
             model.FixedHeader.Argon2Iterations,
             model.FixedHeader.Argon2Parallelism,
-            32);
+            Argon2Options.Default.KeyLength);
 
         var finalKey = _finalKeyDerivationService.DeriveFinalKey(
             model.FixedHeader.SecurityMode,

@@ -96,7 +96,7 @@ public sealed class EncryptJobExecutor : JobExecutorBase, IJobExecutor
             NameModeHint = plan.Options.NameMode,
             SaltLength = (ushort)salt.Length,
             NonceLength = (ushort)nonce.Length,
-            AuthTagLength = 16,
+            AuthTagLength = AesGcmEncryptionService.TagLength,
             Argon2MemoryCostKb = argon2Options.MemoryCostKb,
             Argon2Iterations = argon2Options.Iterations,
             Argon2Parallelism = argon2Options.Parallelism,
@@ -105,7 +105,7 @@ public sealed class EncryptJobExecutor : JobExecutorBase, IJobExecutor
             HeaderExtensionsLength = 0,
             OriginalNameLength = (ushort)Encoding.UTF8.GetByteCount(Path.GetFileNameWithoutExtension(inputPath)),
             OriginalExtensionLength = (ushort)Encoding.UTF8.GetByteCount(Path.GetExtension(inputPath)),
-            KeyIdLength = (ushort)(keyId is null ? 0 : 16)
+            KeyIdLength = (ushort)(keyId is null ? 0 : KeyId.Length)
         };
 
         var variableHeader = new EncVariableHeader(
@@ -159,7 +159,7 @@ public sealed class EncryptJobExecutor : JobExecutorBase, IJobExecutor
                         HeaderExtensionsLength = 0,
                         KeyLabelLength = (ushort)Encoding.UTF8.GetByteCount(Path.GetFileNameWithoutExtension(outputPath)),
                         IntegrityCheckLength = (ushort)integrity.Length,
-                        KeyIdLength = 16
+                        KeyIdLength = KeyId.Length
                     },
                     new EncKeyVariableHeader(keyId.Value, Path.GetFileNameWithoutExtension(outputPath), Array.Empty<byte>(), keyMaterial, integrity));
 

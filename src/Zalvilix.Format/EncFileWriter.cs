@@ -19,7 +19,7 @@ public sealed class EncFileWriter
 
         // The fixed header takes exactly 80 bytes, and the fields after it follow in the order the
         // reader parses them.
-        Span<byte> fixedHeaderBytes = stackalloc byte[80];
+        Span<byte> fixedHeaderBytes = stackalloc byte[EncFixedHeader.FixedHeaderLength];
         model.FixedHeader.Write(fixedHeaderBytes);
         stream.Write(fixedHeaderBytes);
         stream.Write(model.VariableHeader.Salt);

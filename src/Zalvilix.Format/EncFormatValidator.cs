@@ -10,17 +10,17 @@ public static class EncFormatValidator
     public static ValidationResult ValidateFixedHeader(ReadOnlySpan<byte> fixedHeaderBytes)
     {
         // Shorter input fails alone, because the checks below slice fixed offsets up to byte 16.
-        if (fixedHeaderBytes.Length < 80)
+        if (fixedHeaderBytes.Length < EncFixedHeader.FixedHeaderLength)
         {
             return ValidationResult.Failure("Fixed header is shorter than 80 bytes.");
         }
 
         // All remaining checks run, so a single result can report several errors together.
         List<string> errors = [];
-        if (EncFixedHeader.ReadMagic(fixedHeaderBytes) != "SECUENC\0") errors.Add("Invalid .enc magic.");
-        if (BinaryPrimitives.ReadInt32LittleEndian(fixedHeaderBytes.Slice(8, 4)) != 1) errors.Add("Unsupported .enc format version.");
+        if (EncFixedHeader.ReadMagic(fixedHeaderBytes) != EncFixedHeader.MagicText) errors.Add("Invalid .enc magic.");
+        if (BinaryPrimitives.ReadInt32LittleEndian(fixedHeaderBytes.Slice(8, 4)) != EncFixedHeader.CurrentFormatVersion) errors.Add("Unsupported .enc format version.");
         // The stored header length must equal the fixed 80 bytes that the parser reads.
-        if (BinaryPrimitives.ReadInt32LittleEndian(fixedHeaderBytes.Slice(12, 4)) != 80) errors.Add("Invalid .enc header length.");
+        if (BinaryPrimitives.ReadInt32LittleEndian(fixedHeaderBytes.Slice(12, 4)) != EncFixedHeader.FixedHeaderLength) errors.Add("Invalid .enc header length.");
         return errors.Count == 0 ? ValidationResult.Success() : ValidationResult.Failure(errors);
     }
 }

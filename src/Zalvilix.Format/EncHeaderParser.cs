@@ -15,7 +15,7 @@ public sealed class EncHeaderParser
         ArgumentNullException.ThrowIfNull(stream);
         // The fixed header is always 80 bytes, so it is read whole before any field in it can be
         // trusted.
-        var fixedBytes = EncFileReader.ReadExactly(stream, 80);
+        var fixedBytes = EncFileReader.ReadExactly(stream, EncFixedHeader.FixedHeaderLength);
         var validation = EncFormatValidator.ValidateFixedHeader(fixedBytes);
         if (!validation.IsValid)
         {

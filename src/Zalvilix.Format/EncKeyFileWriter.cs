@@ -16,7 +16,7 @@ public sealed class EncKeyFileWriter
         }
 
         // The key fixed header is 40 bytes, the same size ValidateFixedHeader demands.
-        Span<byte> fixedHeaderBytes = stackalloc byte[40];
+        Span<byte> fixedHeaderBytes = stackalloc byte[EncKeyFixedHeader.FixedHeaderLength];
         model.FixedHeader.Write(fixedHeaderBytes);
         stream.Write(fixedHeaderBytes);
         // The KeyId comes first after the fixed header, with no presence check, since the key

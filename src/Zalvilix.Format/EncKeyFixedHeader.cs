@@ -1,6 +1,7 @@
 using System;
 using System.Buffers.Binary;
 using System.Text;
+using Zalvilix.Core;
 
 namespace Zalvilix.Format;
 
@@ -25,7 +26,7 @@ public sealed record EncKeyFixedHeader
     public ushort HeaderExtensionsLength { get; init; }
     public ushort KeyLabelLength { get; init; }
     public ushort IntegrityCheckLength { get; init; } = 32;
-    public ushort KeyIdLength { get; init; } = 16;
+    public ushort KeyIdLength { get; init; } = KeyId.Length;
     public int FormatVersion { get; init; } = CurrentFormatVersion;
     public int HeaderLength { get; init; } = FixedHeaderLength;
     public byte Reserved0 { get; init; }

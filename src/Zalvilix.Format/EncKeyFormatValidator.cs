@@ -12,7 +12,7 @@ public static class EncKeyFormatValidator
     public static ValidationResult ValidateFixedHeader(ReadOnlySpan<byte> fixedHeaderBytes)
     {
         // Shorter input returns at once, because the field reads below would run past the span.
-        if (fixedHeaderBytes.Length < 40)
+        if (fixedHeaderBytes.Length < EncKeyFixedHeader.FixedHeaderLength)
         {
             return ValidationResult.Failure("Fixed key header is shorter than 40 bytes.");
         }
@@ -20,19 +20,19 @@ public static class EncKeyFormatValidator
         // Every field problem is gathered here, so one call reports all mismatches together.
         var errors = new List<string>();
         var magic = EncKeyFixedHeader.ReadMagic(fixedHeaderBytes);
-        if (magic != "SECUKEY\0")
+        if (magic != EncKeyFixedHeader.MagicText)
         {
             errors.Add("Invalid .enckey magic.");
         }
 
         var version = BinaryPrimitives.ReadInt32LittleEndian(fixedHeaderBytes[8..12]);
-        if (version != 1)
+        if (version != EncKeyFixedHeader.CurrentFormatVersion)
         {
             errors.Add("Unsupported .enckey format version.");
         }
 
         var headerLength = BinaryPrimitives.ReadInt32LittleEndian(fixedHeaderBytes[12..16]);
-        if (headerLength != 40)
+        if (headerLength != EncKeyFixedHeader.FixedHeaderLength)
         {
             errors.Add("Invalid .enckey header length.");
         }

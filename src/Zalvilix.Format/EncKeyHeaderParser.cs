@@ -13,7 +13,7 @@ public sealed class EncKeyHeaderParser
     {
         ArgumentNullException.ThrowIfNull(stream);
         // The key file's fixed header is 40 bytes, half the size of the container's.
-        var fixedBytes = EncFileReader.ReadExactly(stream, 40);
+        var fixedBytes = EncFileReader.ReadExactly(stream, EncKeyFixedHeader.FixedHeaderLength);
         var validation = EncKeyFormatValidator.ValidateFixedHeader(fixedBytes);
         if (!validation.IsValid)
         {

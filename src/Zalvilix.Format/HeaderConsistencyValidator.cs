@@ -49,7 +49,7 @@ public static class HeaderConsistencyValidator
 
         // A KeyId takes 16 bytes when present and none when absent, so the declared length must be
         // exactly 16 or 0.
-        var expectedKeyIdLength = (ushort)(model.VariableHeader.KeyId.HasValue ? 16 : 0);
+        var expectedKeyIdLength = (ushort)(model.VariableHeader.KeyId.HasValue ? KeyId.Length : 0);
         if (model.FixedHeader.KeyIdLength != expectedKeyIdLength)
         {
             errors.Add("KeyId length mismatch.");
@@ -70,7 +70,7 @@ public static class HeaderConsistencyValidator
         var errors = new List<string>();
 
         // Key files always carry a KeyId, so 16 is the only accepted length here.
-        if (model.FixedHeader.KeyIdLength != 16)
+        if (model.FixedHeader.KeyIdLength != KeyId.Length)
         {
             errors.Add("KeyId length must be 16 bytes.");
         }
