@@ -33,7 +33,7 @@ public sealed class ZipCompressionService
             File.Move(tempArchivePath, inputSet.ArchivePath, overwrite: true);
 
             var size = new FileInfo(inputSet.ArchivePath).Length;
-            return await Task.FromResult(new ArchiveBuildResult(inputSet.ArchivePath, inputSet.InputPaths, size)).ConfigureAwait(false);
+            return new ArchiveBuildResult(inputSet.ArchivePath, inputSet.InputPaths, size);
         }
         catch
         {

@@ -48,7 +48,7 @@ public sealed class CliApp
             // are logged through the bootstrap logger, not this one.
             using var logger = CreateLogger(request);
             var service = ZalvilixApplicationService.CreateDefault(logger);
-            var jobRequest = new CliArgumentMapper().ToJobRequest(request, password);
+            var jobRequest = mapper.ToJobRequest(request, password);
             var result = await DispatchAsync(service, request.CommandType, jobRequest).ConfigureAwait(false);
             new CliOutputFormatter().Write(result, request.Quiet);
             return new CliExitCodeMapper().Map(result);

@@ -51,7 +51,7 @@ public sealed class CliArgumentMapper
         var outputValues = values.TryGetValue("output", out var out0) ? (IReadOnlyList<string>)out0 : Array.Empty<string>();
         var output = outputValues.Count == 0 ? string.Empty : outputValues[^1];
         var overwrite = ParseOverwrite(values.TryGetValue("overwrite", out var ow) ? ow[^1] : "replace");
-        var logLevel = ParseLogLevel(values.TryGetValue("log-level", out var ll) ? (string?)ll[^1] : "info", values.ContainsKey("verbose"));
+        var logLevel = ParseLogLevel(values.TryGetValue("log-level", out var ll) ? ll[^1] : "info", values.ContainsKey("verbose"));
         var nameMode = ParseNameMode(command, values.TryGetValue("name-mode", out var nm) ? nm[^1] : null);
         var securityMode = ParseSecurityMode(values.TryGetValue("mode", out var mode) ? mode[^1] : "password");
 

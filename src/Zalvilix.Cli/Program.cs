@@ -21,7 +21,7 @@ internal static class Program
         finally
         {
             // Disposing in finally flushes and releases the loggers even when the run throws.
-            logger?.Dispose();
+            logger.Dispose();
         }
     }
 }

@@ -20,13 +20,11 @@ namespace Zalvilix.Core
         /// </summary>
         public Stream OpenRead(FilePath path)
         {
-            FileStream stream = File.Open(
+            return File.Open(
                 path.Value,
                 FileMode.Open,
                 FileAccess.Read,
                 FileShare.Read);
-
-            return stream;
         }
 
         /// <summary>
@@ -40,13 +38,11 @@ namespace Zalvilix.Core
                 : FileMode.CreateNew;
 
             // FileShare.None keeps every other handle out until this stream is disposed.
-            FileStream stream = File.Open(
+            return File.Open(
                 path.Value,
                 mode,
                 FileAccess.Write,
                 FileShare.None);
-
-            return stream;
         }
     }
 }

@@ -10,11 +10,9 @@ namespace Zalvilix.Core
         /// </summary>
         public FilePath Combine(DirectoryPath directory, string fileName)
         {
-            string path = Path.Combine(
+            return new FilePath(Path.Combine(
                 directory.Value,
-                fileName);
-
-            return new FilePath(path);
+                fileName));
         }
 
         /// <summary>

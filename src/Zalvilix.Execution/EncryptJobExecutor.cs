@@ -28,7 +28,7 @@ public sealed class EncryptJobExecutor : JobExecutorBase, IJobExecutor
         AadBuilder aadBuilder,
         KeyFileMaterialGenerator keyFileMaterialGenerator,
         KeyFileIntegrityService keyFileIntegrityService,
-        global::Zalvilix.Logging.ILogger logger)
+        ILogger logger)
         : base(logger)
     {
         _clock = clock;

@@ -9,6 +9,6 @@ namespace Zalvilix.Execution;
 /// </summary>
 public interface IJobExecutor
 {
-    Zalvilix.Core.CommandType CommandType { get; }
+    CommandType CommandType { get; }
     Task<JobItemResult> ExecuteAsync(JobPlan plan, string inputPath, CancellationToken cancellationToken);
 }

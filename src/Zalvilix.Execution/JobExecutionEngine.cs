@@ -13,14 +13,14 @@ public sealed class JobExecutionEngine
     private readonly IReadOnlyDictionary<CommandType, IJobExecutor> _executors;
     private readonly JobResultFactory _jobResultFactory;
     private readonly ExecutionErrorMapper _errorMapper;
-    private readonly global::Zalvilix.Logging.ILogger _logger;
+    private readonly ILogger _logger;
 
     public JobExecutionEngine(
         JobPlanner jobPlanner,
         IEnumerable<IJobExecutor> executors,
         JobResultFactory jobResultFactory,
         ExecutionErrorMapper errorMapper,
-        global::Zalvilix.Logging.ILogger logger)
+        ILogger logger)
     {
         _jobPlanner = jobPlanner;
         // ToDictionary throws if two executors report the same CommandType, so each command may

@@ -13,7 +13,7 @@ public sealed class ConsoleLogger : LoggerBase
 
     protected override void Write(LogEntry entry)
     {
-        var line = LoggerBase.FormatEntry(entry);
+        var line = FormatEntry(entry);
         // Error and every level ordered above it go to stderr, so this relies on LogLevel values
         // rising with severity.
         if (entry.Level >= LogLevel.Error)

@@ -13,13 +13,11 @@ namespace Zalvilix.Gui.ViewModels;
 /// </summary>
 public sealed class CompressTabViewModel : BaseTabViewModel
 {
-    private RelayCommand _browseOutputPathCommand = null!;
-
     public CompressTabViewModel(
         FileDialogService fileDialogService,
         ToastNotificationService toastNotificationService,
         ExecutionUiService executionUiService,
-        Action<Core.JobResult, string> showResult,
+        Action<JobResult, string> showResult,
         Action<string, string> showError,
         Func<bool> confirmExecution,
         Func<bool> isUiLockedProvider,
@@ -31,7 +29,7 @@ public sealed class CompressTabViewModel : BaseTabViewModel
     {
         BrowseOutputPathCommand = new RelayCommand(BrowseOutputPath, () => !IsLocked);
     }
-    public RelayCommand BrowseOutputPathCommand { get => _browseOutputPathCommand; private set => _browseOutputPathCommand = value; }
+    public RelayCommand BrowseOutputPathCommand { get; }
 
     /// <summary>
     /// Fixed text shown to the user; the ZIP-only and structure-preserving behaviour itself is

@@ -18,10 +18,6 @@ public sealed class DecryptTabViewModel : BaseTabViewModel
     private bool _showPassword;
     private bool _needsKeyFile;
     private NameMode _selectedNameMode;
-    private RelayCommand _browseOutputPathCommand = null!;
-    private RelayCommand _browseKeyFileCommand = null!;
-    private RelayCommand _browseInputFileCommand = null!;
-    private RelayCommand _clearInputFileCommand = null!;
     private string _password = string.Empty;
     private string _keyFilePath = string.Empty;
     private string _detectedSecurityText = "判定待ち";
@@ -30,7 +26,7 @@ public sealed class DecryptTabViewModel : BaseTabViewModel
         FileDialogService fileDialogService,
         ToastNotificationService toastNotificationService,
         ExecutionUiService executionUiService,
-        Action<Core.JobResult, string> showResult,
+        Action<JobResult, string> showResult,
         Action<string, string> showError,
         Func<bool> confirmExecution,
         Func<bool> isUiLockedProvider,
@@ -49,10 +45,10 @@ public sealed class DecryptTabViewModel : BaseTabViewModel
         BrowseOutputPathCommand = new RelayCommand(BrowseOutputPath, () => !IsLocked);
         BrowseKeyFileCommand = new RelayCommand(BrowseKeyFile, () => !IsLocked);
     }
-    public RelayCommand BrowseInputFileCommand { get => _browseInputFileCommand; private set => _browseInputFileCommand = value; }
-    public RelayCommand ClearInputFileCommand { get => _clearInputFileCommand; private set => _clearInputFileCommand = value; }
-    public RelayCommand BrowseOutputPathCommand { get => _browseOutputPathCommand; private set => _browseOutputPathCommand = value; }
-    public RelayCommand BrowseKeyFileCommand { get => _browseKeyFileCommand; private set => _browseKeyFileCommand = value; }
+    public RelayCommand BrowseInputFileCommand { get; }
+    public RelayCommand ClearInputFileCommand { get; }
+    public RelayCommand BrowseOutputPathCommand { get; }
+    public RelayCommand BrowseKeyFileCommand { get; }
 
     public string Password
     {

@@ -11,9 +11,6 @@ namespace Zalvilix.Gui.ViewModels;
 public sealed class ExtractTabViewModel : BaseTabViewModel
 {
     private NameMode _selectedNameMode;
-    private RelayCommand _browseOutputPathCommand;
-    private RelayCommand _browseInputFileCommand;
-    private RelayCommand _clearInputFileCommand;
 
     public ExtractTabViewModel(
         FileDialogService fileDialogService,
@@ -39,23 +36,11 @@ public sealed class ExtractTabViewModel : BaseTabViewModel
         BrowseOutputPathCommand = new RelayCommand(BrowseOutputPath, () => !IsLocked);
     }
 
-    public RelayCommand BrowseInputFileCommand
-    {
-        get => _browseInputFileCommand;
-        private set => _browseInputFileCommand = value;
-    }
+    public RelayCommand BrowseInputFileCommand { get; }
 
-    public RelayCommand ClearInputFileCommand
-    {
-        get => _clearInputFileCommand;
-        private set => _clearInputFileCommand = value;
-    }
+    public RelayCommand ClearInputFileCommand { get; }
 
-    public RelayCommand BrowseOutputPathCommand
-    {
-        get => _browseOutputPathCommand;
-        private set => _browseOutputPathCommand = value;
-    }
+    public RelayCommand BrowseOutputPathCommand { get; }
 
     public NameMode SelectedNameMode
     {
