@@ -47,12 +47,12 @@ public sealed class CliArgumentMapper
         // --quiet" therefore leaves output empty rather than failing.
         var values = ParseOptions(args.Skip(1).ToArray());
         var showHelp = values.ContainsKey("help");
-        var inputs = values.TryGetValue("input", out var in0) ? (IReadOnlyList<string>)in0 : Array.Empty<string>();
-        var outputValues = values.TryGetValue("output", out var out0) ? (IReadOnlyList<string>)out0 : Array.Empty<string>();
+        var inputs = values.TryGetValue("input", out var inputValues) ? (IReadOnlyList<string>)inputValues : Array.Empty<string>();
+        var outputValues = values.TryGetValue("output", out var outputs) ? (IReadOnlyList<string>)outputs : Array.Empty<string>();
         var output = outputValues.Count == 0 ? string.Empty : outputValues[^1];
-        var overwrite = ParseOverwrite(values.TryGetValue("overwrite", out var ow) ? ow[^1] : "replace");
-        var logLevel = ParseLogLevel(values.TryGetValue("log-level", out var ll) ? ll[^1] : "info", values.ContainsKey("verbose"));
-        var nameMode = ParseNameMode(command, values.TryGetValue("name-mode", out var nm) ? nm[^1] : null);
+        var overwrite = ParseOverwrite(values.TryGetValue("overwrite", out var overwrites) ? overwrites[^1] : "replace");
+        var logLevel = ParseLogLevel(values.TryGetValue("log-level", out var logLevels) ? logLevels[^1] : "info", values.ContainsKey("verbose"));
+        var nameMode = ParseNameMode(command, values.TryGetValue("name-mode", out var nameModes) ? nameModes[^1] : null);
         var securityMode = ParseSecurityMode(values.TryGetValue("mode", out var mode) ? mode[^1] : "password");
 
         return new CliRequest(

@@ -57,8 +57,8 @@ public sealed class DecryptJobExecutor : JobExecutorBase, IJobExecutor
             // Key-file mode requires a KeyId in the header; its absence is treated as corrupt data
             // and thrown, unlike integrity and mismatch failures which return a Failed result.
             var keyId = model.VariableHeader.KeyId ?? throw new InvalidDataException("Missing KeyId.");
-            var validator = EncKeyFormatValidator.ValidateKeyIdMatch(keyId, keyFile);
-            if (!validator.IsValid)
+            var keyIdMatch = EncKeyFormatValidator.ValidateKeyIdMatch(keyId, keyFile);
+            if (!keyIdMatch.IsValid)
             {
                 return new JobItemResult(inputPath, JobItemOutcome.Failed, ZalvilixErrorCode.IntegrityVerificationFailed, "KeyId mismatch.");
             }

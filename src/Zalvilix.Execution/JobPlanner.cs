@@ -28,7 +28,7 @@ public sealed class JobPlanner
         // Inputs are normalized, resolved and de-duplicated in this order; an empty result is not
         // rejected here.
         var normalized = _normalizer.NormalizePaths(request.Target.InputPaths);
-        var resolved = _targetResolver.ResolveExistingPaths(normalized);
+        var resolved = _targetResolver.ResolveFullPaths(normalized);
         var deduplicated = _duplicateTargetResolver.RemoveDuplicates(resolved);
 
         return new JobPlan(

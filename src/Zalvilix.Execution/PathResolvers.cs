@@ -17,7 +17,7 @@ public sealed class ExecutionNormalizer
 /// </summary>
 public sealed class TargetResolver
 {
-    public IReadOnlyList<string> ResolveExistingPaths(IEnumerable<string> paths) =>
+    public IReadOnlyList<string> ResolveFullPaths(IEnumerable<string> paths) =>
         paths.Select(Path.GetFullPath).ToArray();
 }
 

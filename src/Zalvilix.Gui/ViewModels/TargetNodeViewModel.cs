@@ -107,10 +107,10 @@ public sealed class TargetNodeViewModel : ObservableObject
         }
 
         var allChecked = Children.All(child => child.IsChecked is true);
-        var anyChecked = Children.All(child => child.IsChecked is false);
+        var noneChecked = Children.All(child => child.IsChecked is false);
         // The field is written directly so the setter does not cascade the result back down to the
         // children.
-        _isChecked = allChecked ? true : anyChecked ? false : null;
+        _isChecked = allChecked ? true : noneChecked ? false : null;
         RaisePropertyChanged(nameof(IsChecked));
         // Keeps recalculating upward until the root.
         Parent?.RefreshCheckStateFromChildren();
