@@ -151,10 +151,9 @@ public sealed class DecryptJobExecutor : JobExecutorBase, IJobExecutor
         }
 
         // Used only when neither the configured key file nor "<stem>.enckey" exists. The wildcard
-        // matches any .enckey whose name starts with the stem, e.g. "report.enckey2" style names
-        // such as "report-old.enckey", and the result must be unique: none throws
-        // FileNotFoundException naming the expected candidate, two or more throw rather than pick
-        // one.
+        // matches any .enckey whose name starts with the stem, such as "report-old.enckey", and the
+        // result must be unique: none throws FileNotFoundException naming the expected candidate,
+        // two or more throw rather than pick one.
         var matches = Directory.GetFiles(directory, $"{stem}*.enckey", SearchOption.TopDirectoryOnly);
         return matches.Length switch
         {

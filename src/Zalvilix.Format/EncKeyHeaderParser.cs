@@ -3,7 +3,7 @@ using Zalvilix.Core;
 
 namespace Zalvilix.Format;
 
-/// <summary>Parser for .enc.key files. It does not derive keys and does not verify integrity.</summary>
+/// <summary>Parser for .enckey files. It does not derive keys and does not verify integrity.</summary>
 public sealed class EncKeyHeaderParser
 {
     /// <summary>Parse a key file into a model.</summary>

@@ -3,8 +3,8 @@ using Zalvilix.Core;
 namespace Zalvilix.Logging;
 
 /// <summary>
-/// Logger console avec masquage systématique.
-/// Les niveaux d'erreur sont écrits sur stderr, les autres sur stdout.
+/// Console logger that always masks.
+/// Error levels are written to stderr, the others to stdout.
 /// </summary>
 public sealed class ConsoleLogger : LoggerBase
 {

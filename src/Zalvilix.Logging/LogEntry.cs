@@ -3,7 +3,7 @@ using Zalvilix.Core;
 namespace Zalvilix.Logging;
 
 /// <summary>
-/// Une entrée de log immuable.
+/// An immutable log entry.
 /// </summary>
 public sealed record LogEntry(
     DateTimeOffset Timestamp,
